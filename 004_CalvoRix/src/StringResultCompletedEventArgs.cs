@@ -1,0 +1,16 @@
+[System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.6.1586.0")]
+[System.Diagnostics.DebuggerStepThrough]
+public sealed class StringResultCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+    internal StringResultCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+    public string Result()
+    {
+        RaiseExceptionIfNecessary();
+        string result = (string)results[0];
+        return result;
+    }
+}

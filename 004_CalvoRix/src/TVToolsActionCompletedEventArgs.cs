@@ -1,0 +1,16 @@
+[System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.6.1586.0")]
+[System.Diagnostics.DebuggerStepThrough]
+public sealed class TVToolsActionCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+{
+    private object[] results;
+    internal TVToolsActionCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+    public TVToolsWSClient.TVToolsWS.TVToolsResponse Result()
+    {
+        RaiseExceptionIfNecessary();
+        TVToolsWSClient.TVToolsWS.TVToolsResponse result = (TVToolsWSClient.TVToolsWS.TVToolsResponse)results[0];
+        return result;
+    }
+}
