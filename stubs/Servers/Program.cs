@@ -1,0 +1,32 @@
+// Stand-in servers on localhost for the parts' outside hosts: Servers.exe <kind> <port> [arguments].
+using System;
+using System.Net;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length < 2)
+        {
+            Console.Error.WriteLine("usage: Servers.exe licence <port>");
+            return 1;
+        }
+        var listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:" + args[1] + "/");
+        listener.Start();
+        Action<HttpListenerContext> serve;
+        switch (args[0])
+        {
+            case "licence": serve = LicenceServer.Serve; break;
+            default: Console.Error.WriteLine("unknown kind " + args[0]); return 1;
+        }
+        Console.WriteLine(args[0] + " listening on port " + args[1]);
+        while (true)
+        {
+            var context = listener.GetContext();
+            try { serve(context); }
+            catch (Exception e) { Console.Error.WriteLine(e); context.Response.StatusCode = 500; }
+            context.Response.Close();
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+// Starts the built programs and stand-ins (copied beside the tests) the way their users do.
+static class Programs
+{
+    public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
+
+    public static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    static readonly Random random = new Random();
+
+    // Below 32768: the licence client reads its proxy port as a short.
+    public static int FreePort()
+    {
+        while (true)
+        {
+            int port = random.Next(20000, 32000);
+            var l = new TcpListener(IPAddress.Loopback, port);
+            try { l.Start(); l.Stop(); return port; }
+            catch (SocketException) { }
+        }
+    }
+
+    public static Process Start(string exe, string workDir, params string[] args)
+    {
+        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Dir, exe) + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))
+        {
+            WorkingDirectory = workDir,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardInput = true,
+        };
+        info.EnvironmentVariables["MONO_IOMAP"] = "all";
+        return Process.Start(info);
+    }
+
+    public static string Run(string exe, string workDir, params string[] args)
+    {
+        using (var p = Start(exe, workDir, args))
+        {
+            string output = p.StandardOutput.ReadToEnd();
+            if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(exe); }
+            return output;
+        }
+    }
+
+    // A stand-in server of stubs/Servers on a free port; the caller kills it.
+    public static Process Server(string kind, out int port, params string[] args)
+    {
+        port = FreePort();
+        var all = new string[args.Length + 2];
+        all[0] = kind; all[1] = port.ToString();
+        args.CopyTo(all, 2);
+        var p = Start("Servers.exe", Dir, all);
+        p.StandardOutput.ReadLine(); // "... listening on port N"
+        return p;
+    }
+}
