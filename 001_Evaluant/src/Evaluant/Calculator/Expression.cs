@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
-using Evaluant.Antlr.Runtime;
-using Evaluant.Antlr.Runtime.Tree;
+using Antlr.Runtime;
+using Antlr.Runtime.Tree;
 using Evaluant.Calculator.Domain;
 
 namespace Evaluant.Calculator
@@ -67,7 +67,7 @@ namespace Evaluant.Calculator
 
         public event EvaluateParameterHandler EvaluateParameter;
         //a method to ensure that the event has no null value.
-        protected void OnEvaluateParameter(string name, ParameterArgs args)
+        internal void OnEvaluateParameter(string name, ParameterArgs args)
         {
             // Handlers run only when at least one is attached.
             if (EvaluateParameter != null)

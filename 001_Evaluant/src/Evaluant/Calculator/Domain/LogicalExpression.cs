@@ -2,8 +2,8 @@ using System;
 using System.Text;
 using Evaluant.Calculator.Domain;
 using Evaluant.Calculator;
-using Evaluant.Antlr.Runtime;
-using Evaluant.Antlr.Runtime.Tree;
+using Antlr.Runtime;
+using Antlr.Runtime.Tree;
 
 namespace Evaluant.Calculator.Domain
 {
