@@ -8,7 +8,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: Servers.exe licence <port>");
+            Console.Error.WriteLine("usage: Servers.exe licence <port> | webdav <port> <calendar data file> | webapi <port> <folder> <token>");
             return 1;
         }
         var listener = new HttpListener();
@@ -18,6 +18,8 @@ static class Program
         switch (args[0])
         {
             case "licence": serve = LicenceServer.Serve; break;
+            case "webdav": WebDavCalendarServer.DataFile = args[2]; serve = WebDavCalendarServer.Serve; break;
+            case "webapi": WebApiFileServer.Folder = args[2]; WebApiFileServer.Token = args[3]; serve = WebApiFileServer.Serve; break;
             default: Console.Error.WriteLine("unknown kind " + args[0]); return 1;
         }
         Console.WriteLine(args[0] + " listening on port " + args[1]);
