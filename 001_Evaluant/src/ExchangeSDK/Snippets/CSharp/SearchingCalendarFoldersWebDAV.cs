@@ -119,7 +119,7 @@ namespace ExchangeSDK.Snippets.CSharp
 			dt = dt.Date;
 			//convert into UTC
 			dt = dt.ToUniversalTime();
-			start_time = dt.ToString("yyyy/MM/dd HH:mm:ss");
+			start_time = dt.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
 			System.Console.WriteLine("UTC start_time: " + start_time);
 			logFile.WriteLine("UTC start_time: " + start_time);
 
@@ -130,7 +130,7 @@ namespace ExchangeSDK.Snippets.CSharp
 			dt = dt.Date;
 			//convert into UTC
 			dt = dt.ToUniversalTime();
-			end_time = dt.ToString("yyyy/MM/dd HH:mm:ss");
+			end_time = dt.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
 			System.Console.WriteLine("UTC end_time: " + end_time);
 			logFile.WriteLine("UTC end_time: " + end_time);
 
@@ -204,10 +204,10 @@ namespace ExchangeSDK.Snippets.CSharp
 				// ContentLength must be set before GetRequestStream, because the body is written
 				// to that stream.
 				webRequest.ContentLength = postdata.Length;
+				webRequest.ContentType = "text/xml";
 				Stream writeStream = webRequest.GetRequestStream();
 				writeStream.Write(postdata, 0, (int)(postdata.Length));
 				writeStream.Close();
-				webRequest.ContentType = "text/xml";
 
 				//get the response from the remote server
 				webResponse = (HttpWebResponse)webRequest.GetResponse();
