@@ -37,8 +37,16 @@ static class WebApiFileServer
         {
             context.Response.ContentType = "application/octet-stream";
             context.Response.ContentLength64 = new FileInfo(path).Length;
-            using (var file = File.OpenRead(path))
-                file.CopyTo(context.Response.OutputStream);
+            // A client that cancels closes the connection: the rest is not sent.
+            try
+            {
+                using (var file = File.OpenRead(path))
+                    file.CopyTo(context.Response.OutputStream);
+            }
+            catch (Exception e) when (e is IOException || e is HttpListenerException)
+            {
+                Console.WriteLine("download interrupted: " + e.Message);
+            }
         }
         else
             context.Response.StatusCode = 404;
