@@ -161,8 +161,8 @@ namespace ExchangeSDK.Snippets.CSharp
                 string extension = Path.GetExtension(destFile);
                 // The temp file sits in the same directory as the target, so the later File.Move
                 // stays on one volume. Example: C:\data\a.pdf downloads to C:\data\a_temp.pdf.
-                _tempFilePath = Path.GetDirectoryName(destFile) + "\\" +
-                               Path.GetFileNameWithoutExtension(destFile) + "_temp" + extension;
+                _tempFilePath = Path.Combine(Path.GetDirectoryName(destFile),
+                               Path.GetFileNameWithoutExtension(destFile) + "_temp" + extension);
 
                 // Nettoyer si le fichier temporaire existe déjà
                 try
@@ -393,7 +393,7 @@ namespace ExchangeSDK.Snippets.CSharp
                 }
                 else
                 {
-                    _status = 3; // Erreur
+                    _status = _cts.IsCancellationRequested ? 2 : 3; // Annulé ou Erreur
                 }
             }
             catch (Exception ex)
@@ -597,7 +597,7 @@ namespace ExchangeSDK.Snippets.CSharp
         /// <summary>
         /// Vérifie les informations d'un fichier
         /// </summary>
-        private (bool needsDownload, long fileSize, string errorMessage) CheckFileInfo(string remoteFilePath, string localFilePath)
+        private (bool needsDownload, long fileSize, string errorMessage) CheckFileInfo(string remoteFilePath, string localFilePath, bool retried = false)
         {
             try
             {
@@ -682,12 +682,12 @@ namespace ExchangeSDK.Snippets.CSharp
                     else if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         // Token expiré, tenter un rafraîchissement
-                        if (_apiWrapper.EnsureTokenValid())
+                        if (!retried && _apiWrapper.EnsureTokenValid())
                         {
                             AjouteDebug("Token rafraîchi, nouvelle tentative de récupération des infos");
                             // Retries with a fresh call once the token is refreshed. If the
                             // refresh fails, control falls through to the error return below.
-                            return CheckFileInfo(remoteFilePath, localFilePath);
+                            return CheckFileInfo(remoteFilePath, localFilePath, true);
                         }
                     }
 
