@@ -178,7 +178,7 @@ namespace BraraZo
 						// senders, which share one web-service proxy.
 						lock (oservice)
 						{
-							BraraZo.TVToolsWS.TVToolsResponseByte1 tv = new BraraZo.TVToolsWS.TVToolsResponseByte1();
+							TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 tv = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
 							initTVToolsResponseByte1(ref tv);
 							String filename = this.SerializeObject(p);
 							tv.res = zipString(filename);
@@ -186,7 +186,7 @@ namespace BraraZo
 							// Method 35 uploads the event table, compressed with zipString. The
 							// timestamp below is updated even when the service returns an error,
 							// so a failed send is only retried after the next 60-second window.
-							BraraZo.TVToolsWS.TVToolsResponseByte1 result = oservice.genericMethod1(35, tv);
+							TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 result = oservice.genericMethod1(35, tv);
 							if (result.error != null)
 							{
 								AjouteDebug("envoieCleodeFile service error:" + result.error);
@@ -256,7 +256,7 @@ namespace BraraZo
 							AjouteDebug("cleodeString final=" + cleodeString);
 							lock (oservice)
 							{
-								BraraZo.TVToolsWS.TVToolsResponseByte1 tv = new BraraZo.TVToolsWS.TVToolsResponseByte1();
+								TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 tv = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
 								initTVToolsResponseByte1(ref tv);
 								tv.res = zipString(cleodeString);
 								tv.v1 = myNumID;
@@ -264,7 +264,7 @@ namespace BraraZo
 								// after a successful send, so a failed send resends them on the
 								// next tick. A delete failure is ignored, and such a file will be
 								// sent again.
-								BraraZo.TVToolsWS.TVToolsResponseByte1 result = oservice.genericMethod1(34, tv);
+								TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 result = oservice.genericMethod1(34, tv);
 								if (result.error != null)
 								{
 									AjouteDebug("cleodeScanneFiles service error:" + result.error);
@@ -369,7 +369,7 @@ namespace BraraZo
                 {
                     // Filters the returned list down to this bat. Exactly one matching entry is
                     // required; zero or several matches leave domBat null.
-                    BraraZo.TVToolsWS.TVToolsResponse result = oservice.genericMethod(41, 0, 0, "", ""); 
+                    TVToolsWSClient.TVToolsWS.TVToolsResponse result = oservice.genericMethod(41, 0, 0, "", ""); 
                     // 41 = get DomoticServerExchange
                     if (result.res != "" && result.res != null)
                     {
@@ -517,11 +517,11 @@ namespace BraraZo
             {
                 CultureInfo provider = new CultureInfo("fr-FR");
                 String s1 = cleodeBat.ToString() + ',' + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", provider) + ',' + reason;
-                BraraZo.TVToolsWS.TVToolsResponseByte1 tv = new BraraZo.TVToolsWS.TVToolsResponseByte1();
+                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 tv = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                 initTVToolsResponseByte1(ref tv);
                 tv.res = zipString(s1);
                 tv.v1 = myNumID;
-                BraraZo.TVToolsWS.TVToolsResponseByte1 result = oservice.genericMethod1(34, tv);
+                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 result = oservice.genericMethod1(34, tv);
                 if (result.error != null)
                 {
                     AjouteDebug("envoieMessageEtatCleode service error:" + result.error);
@@ -663,7 +663,7 @@ namespace BraraZo
                 // numServeur must be numeric; otherwise the reply is not sent and only the error
                 // is logged.
                 Int32 numSignal2 = Int32.Parse(numServeur);
-                this.AjouteDebug("gereDownloadMedias message de retour:" + s);
+                AjouteDebug("gereDownloadMedias message de retour:" + s);
                 oservice.sendCommand1(numSignal2, s, myNumID);
             }
             catch (Exception e)
@@ -713,7 +713,7 @@ namespace BraraZo
                 }
                 String s = myNumID.ToString() + '!' + 68.ToString() + '!' + 8.ToString() + '!' + message2 + '¤' + t1;
                 Int32 numSignal2 = Int32.Parse(numServeur);
-                this.AjouteDebug("gereDownloadMedias message de retour:" + s);
+                AjouteDebug("gereDownloadMedias message de retour:" + s);
                 oservice.sendCommand1(numSignal2, s, myNumID);
             }
             catch (Exception e)
@@ -894,7 +894,7 @@ namespace BraraZo
                     try
                     {
                         // send command
-                        BraraZo.TVToolsWS.TVToolsResponseByte1 reponse1 = new BraraZo.TVToolsWS.TVToolsResponseByte1();
+                        TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 reponse1 = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                         // envoie tokens pour verif
                         string filenameProj2 = "TVTProjectorTokens.xml";
                         // Pending tokens are uploaded (method 28) before rights are fetched, and
@@ -906,12 +906,12 @@ namespace BraraZo
                             if (p2 != null)
                             {
                                 AjouteDebug("case 11 tokens are present");
-                                reponse1 = new BraraZo.TVToolsWS.TVToolsResponseByte1();
+                                reponse1 = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                                 initTVToolsResponseByte1(ref reponse1);
                                 String filename = this.SerializeObject(p2);
                                 reponse1.res = zipString(filename);
                                 reponse1.v1 = myNumID;
-                                BraraZo.TVToolsWS.TVToolsResponseByte1 result2 = oservice.genericMethod1(28, reponse1);
+                                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 result2 = oservice.genericMethod1(28, reponse1);
                                 if (result2.error != null)
                                 {
                                     AjouteDebug("case 11a service error:" + result2.error);
@@ -927,12 +927,12 @@ namespace BraraZo
                                 }
                             }
                         }
-                        reponse1 = new BraraZo.TVToolsWS.TVToolsResponseByte1();
+                        reponse1 = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                         initTVToolsResponseByte1(ref reponse1);
                         reponse1.v1 = myNumID;
                         // Method 27 returns the compressed rights. They are written to rights.xml,
                         // and message 18 tells the window to reload them.
-                        BraraZo.TVToolsWS.TVToolsResponseByte1 result1 = oservice.genericMethod1(27, reponse1);
+                        TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 result1 = oservice.genericMethod1(27, reponse1);
                         if (result1.error != null)
                         {
                             AjouteDebug("case 11 service error:" + result1.error);
@@ -1026,7 +1026,7 @@ namespace BraraZo
         /// <summary>
         /// Clears every field so no data from an earlier use reaches the service.
         /// </summary>
-        public void initTVToolsResponseByte1(ref BraraZo.TVToolsWS.TVToolsResponseByte1 tvtr)
+        public void initTVToolsResponseByte1(ref TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 tvtr)
         {
             tvtr.res = null;
             tvtr.error = null;

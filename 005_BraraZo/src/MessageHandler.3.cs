@@ -11,9 +11,8 @@ using System.Net.WebSockets;
 using System.Runtime.Serialization.Json;
 using System.Security.Policy;
 using System.Text;
-using VncSharp;
 using System.Net;
-using BraraZo.TVToolsWS;
+using TVToolsWSClient.TVToolsWS;
 using System.Reflection.Emit;
 using WebSocketSharp;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Net.Sockets;
-using VncSharp;
 using Chilkat;
 using Clipboard = System.Windows.Forms.Clipboard;
 

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Runtime.Serialization.Formatters.Binary;
-using BraraZo.BraraLinWS;
+using CalvoRix;
 using System.Security.Cryptography;
 using System.Threading;
 using TVTScheduler.sources;
@@ -17,8 +17,6 @@ namespace BraraZo
 {
     public partial class MessageHandler : NativeWindow
     {
-        public string oldCommand;
-        public IntPtr myHwnd;
 
         #region DownloadMedias
         public void gereDownloadMedias1(string source)
@@ -116,10 +114,10 @@ namespace BraraZo
                 if (dirToSynchronize == "")
                     return;
                 AjouteDebug("demandeListeFichiersASynchroniser must get list for " + dirToSynchronize);
-                BraraZo.BraraLinWS.BraraLinResponseByte1 res = new BraraZo.BraraLinWS.BraraLinResponseByte1();
-                initBraraLinResponseByte1(ref res);
+                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 res = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
+                initTVToolsResponseByte1(ref res);
                 res.s1 = dirToSynchronize;
-                BraraZo.BraraLinWS.BraraLinResponseByte1 dest = oservice.genericMethod1(30, res);
+                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 dest = oservice.genericMethod1(30, res);
                 if (dest.error != null)
                 {
                     AjouteDebug("demandeListeFichiersASynchroniser service error:" + dest.error);
@@ -206,7 +204,7 @@ namespace BraraZo
                 return input.IndexOf(value, startIndex);
             return IndexOfNth(input, value, input.IndexOf(value, startIndex) + 1, --nth);
         }
-        public void updateBlfINfo(busLuxFile b)
+        public void updateBlfINfo(ixbeLioFile b)
         {
             if (blf == null || blf.Count == 0)
             {
@@ -222,7 +220,7 @@ namespace BraraZo
                 }
             }
         }
-        public void gereBlf(List<busLuxFile> blfS)
+        public void gereBlf(List<ixbeLioFile> blfS)
         {
             if (blf == null)
             {
@@ -338,8 +336,8 @@ namespace BraraZo
                         {
                             try
                             {
-                                BraraZo.BraraLinWS.BraraLinResponseByte1 receive = new BraraZo.BraraLinWS.BraraLinResponseByte1();
-                                initBraraLinResponseByte1(ref receive);
+                                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 receive = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
+                                initTVToolsResponseByte1(ref receive);
                                 StreamReader str = new StreamReader(filename, System.Text.Encoding.UTF8);
                                 string s1 = str.ReadToEnd();
                                 str.Close();
@@ -381,8 +379,8 @@ namespace BraraZo
                     {
                         try
                         {
-                            BraraZo.BraraLinWS.BraraLinResponseByte1 receive = new BraraZo.BraraLinWS.BraraLinResponseByte1();
-                            initBraraLinResponseByte1(ref receive);
+                            TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 receive = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
+                            initTVToolsResponseByte1(ref receive);
                             filename = braralinPath + "\\prive\\dotnet\\TVTBooking\\log.txt";
                             if (System.IO.File.Exists(filename))
                             {
@@ -608,14 +606,14 @@ namespace BraraZo
                             else
                             {
                                 //send a part of the blf file list
-                                BraraZo.BraraLinWS.BraraLinResponseByte1 sendRece = new BraraZo.BraraLinWS.BraraLinResponseByte1();
-                                BraraZo.BraraLinWS.BraraLinResponseByte1 f = new BraraZo.BraraLinWS.BraraLinResponseByte1();
+                                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 sendRece = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
+                                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 f = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                                 sendRece.v1 = myNumID;
                                 sendRece.s1 = sMessageSended;
                                 sendRece.v2 = 0;
                                 sendRece.v3 = myCompanyID;
                                 fourreTout s123 = null;
-                                gereJobsBusLux();
+                                gereJobsIxbeLio();
                                 if (blf != null && blf.Count > 0)
                                 {
                                     if (s123 == null)
@@ -1222,8 +1220,8 @@ namespace BraraZo
             {
                 if (System.IO.File.Exists(braralinPath + "\\prive\\mustStartTVTBookingFromBraraLinWSClient.txt"))
                 {
-                    BraraZo.BraraLinWS.BraraLinResponseByte1 sendRece = new BraraZo.BraraLinWS.BraraLinResponseByte1();
-                    initBraraLinResponseByte1(ref sendRece);
+                    TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 sendRece = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
+                    initTVToolsResponseByte1(ref sendRece);
                     sendRece.v1 = myNumID;
                     var res = oservice.genericMethod1(31, sendRece);
                     if (res.error != null)

@@ -1,0 +1,115 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+
+namespace BraraZo
+{
+    /// <summary>
+    /// Petites fonctions appelées par les autres parties: dossiers, file des fichiers à
+    /// synchroniser, programmes lancés. Les téléchargements, la websocket, TVTCapture et le
+    /// serveur IP ne sont pas encore dans ce client: ils le notent dans le journal.
+    /// </summary>
+    public partial class MessageHandler : NativeWindow
+    {
+        public void AjouteDebugCleode(string mes)
+        {
+            try
+            {
+                File.AppendAllText("logCleode.txt", DateTime.Now.ToString() + ":" + mes + "\r\n");
+            }
+            catch
+            {
+            }
+        }
+
+        public void TVTCreateDirectory(string dir)
+        {
+            try
+            {
+                Directory.CreateDirectory(dir);
+            }
+            catch (Exception e)
+            {
+                AjouteDebug("TVTCreateDirectory " + dir + " error:" + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Crée les dossiers parents d'un chemin de fichier.
+        /// </summary>
+        public void creeTousDirectory(string filePath)
+        {
+            string dir = Path.GetDirectoryName(filePath);
+            if (dir != null && dir != "")
+            {
+                TVTCreateDirectory(dir);
+            }
+        }
+
+        /// <summary>
+        /// Appelé sous lock(dml); un fichier déjà dans la file n'est pas ajouté deux fois.
+        /// </summary>
+        void ajouteADml(downloadMedia dm)
+        {
+            if (dml.Find(x => x.filename == dm.filename) == null)
+            {
+                dml.Add(dm);
+            }
+        }
+
+        public void kill(string exeName)
+        {
+            foreach (Process pr in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exeName)))
+            {
+                try
+                {
+                    pr.Kill();
+                }
+                catch (Exception e)
+                {
+                    AjouteDebug("kill " + exeName + " error:" + e.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lance TVTBooking.exe dans son dossier (config.xml y est écrit avant).
+        /// </summary>
+        public void startBooking()
+        {
+            string dir = braralinPath + "\\prive\\dotnet\\TVTBooking";
+            ProcessStartInfo psi = new ProcessStartInfo();
+            psi.FileName = Path.Combine(Path.GetFullPath(dir), "TVTBooking.exe");
+            psi.WorkingDirectory = dir;
+            Process.Start(psi);
+        }
+
+        void pasDisponible(string nom)
+        {
+            AjouteDebug(nom + ": pas disponible dans ce client");
+        }
+
+        void downloadNextFile() { pasDisponible("downloadNextFile"); }
+        void downloadFile(string url, string localFile, DateTime dt, GeneralParams gpp) { pasDisponible("downloadFile " + url); }
+        void downloadFile2() { pasDisponible("downloadFile2"); uploadFL = 0; }
+        void downloadFile3() { pasDisponible("downloadFile3"); uploadFL = 0; }
+        void finDownload() { pasDisponible("finDownload"); }
+        void envoieCommandeToIPServer(GeneralParams gpp) { pasDisponible("envoieCommandeToIPServer " + gpp.com.ToString()); }
+        void startWebSocket(string url) { pasDisponible("startWebSocket"); }
+        void endWebSocket() { }
+        void startWebsocketServer() { pasDisponible("startWebsocketServer"); }
+        void stopWebsocketServer() { }
+        void traiteTVTCapture() { pasDisponible("traiteTVTCapture"); }
+        void worker1_DoWork(object sender, DoWorkEventArgs e) { pasDisponible("worker1 " + uploadFL.ToString()); }
+
+        /// <summary>
+        /// Libère le transfert, sinon COMAIN/4 resterait bloqué.
+        /// </summary>
+        void worker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            uploadFL = 0;
+        }
+    }
+}
