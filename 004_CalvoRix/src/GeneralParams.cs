@@ -146,7 +146,7 @@ public sealed class GeneralParams
 
     /// <summary>Read into a serialized configuration file.</summary>
     /// <param name="path">A complete path.</param>
-    public GeneralParams ReadFromFile(string path)
+    public GeneralParams load(string path)
     {
         StreamReader reader;
         string configContent;
@@ -160,7 +160,7 @@ public sealed class GeneralParams
             reader.Close();
             // FromXml logs its own errors and then returns a default object instead of throwing,
             // so this method returns null only on read failures.
-            sP = FromXml(configContent);
+            sP = loadFromString(configContent);
         }
         catch (Exception ex)
         {
@@ -172,7 +172,7 @@ public sealed class GeneralParams
 
     /// <summary>Convert string into object.</summary>
     /// <param name="config">String to convert.</param>
-    public GeneralParams FromXml(string config)
+    public GeneralParams loadFromString(string config)
     {
         GeneralParams p = null;
         try
@@ -205,7 +205,7 @@ public sealed class GeneralParams
 
     /// <summary>Write into a serialized file with path.</summary>
     /// <param name="path">A complete path.</param>
-    public void WriteToFile(string path)
+    public void write(string path)
     {
         try
         {

@@ -18,6 +18,7 @@ static class Program
         switch (args[0])
         {
             case "licence": serve = LicenceServer.Serve; break;
+            case "webservice": serve = WebServiceServer.Start(args[2]); break;
             default: Console.Error.WriteLine("unknown kind " + args[0]); return 1;
         }
         Console.WriteLine(args[0] + " listening on port " + args[1]);

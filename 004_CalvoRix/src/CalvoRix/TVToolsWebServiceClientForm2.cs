@@ -16,6 +16,7 @@ using System.Text;
 using System.Reflection;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
+using BraraZo;
 
 namespace CalvoRix
 {

@@ -7,7 +7,7 @@ namespace CalvoRix
     public sealed class evWSynchoDirectory
     {
         /// <summary>A PC ID.</summary>
-        public int PcId = (int)0;
+        public int pcID = (int)0;
         /// <summary>A local directory.</summary>
         public string dir = string.Empty;
         /// <summary>Default constructor.</summary>
@@ -74,6 +74,8 @@ namespace CalvoRix
 
         /// <summary>If true, upload tvFTP tasks</summary>
         public bool uploadMD5 = false;
+        /// <summary>If true, medias are downloaded.</summary>
+        public bool downloadFromMedias = false;
 
         /// <summary>Default constructor.</summary>
         public everyWhereFTPParameters() { }
