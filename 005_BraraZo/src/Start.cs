@@ -27,7 +27,6 @@ namespace BraraZo
                 Thread.Sleep(20);
             }
             Application.DoEvents();
-            mh.DestroyHandle();
             return mh.mustRestart ? 1 : 0;
         }
     }

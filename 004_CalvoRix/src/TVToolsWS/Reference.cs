@@ -116,6 +116,50 @@ namespace TVToolsWSClient.TVToolsWS {
                         numID});
             return ((TVToolsResponseByte)(results[0]));
         }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/sendState2", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public string sendState2(int id, string state, int v, int companyId) {
+            object[] results = this.Invoke("sendState2", new object[] {
+                        id,
+                        state,
+                        v,
+                        companyId});
+            return ((string)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/sendState3", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public TVToolsResponseByte1 sendState3(TVToolsResponseByte1 r) {
+            object[] results = this.Invoke("sendState3", new object[] {
+                        r});
+            return ((TVToolsResponseByte1)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/genericMethod", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public TVToolsResponse genericMethod(int code, int v1, int v2, string s1, string s2) {
+            object[] results = this.Invoke("genericMethod", new object[] {
+                        code,
+                        v1,
+                        v2,
+                        s1,
+                        s2});
+            return ((TVToolsResponse)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/genericMethod1", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public TVToolsResponseByte1 genericMethod1(int code, TVToolsResponseByte1 r) {
+            object[] results = this.Invoke("genericMethod1", new object[] {
+                        code,
+                        r});
+            return ((TVToolsResponseByte1)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/sendCommand1", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public void sendCommand1(int target, string message, int fromId) {
+            this.Invoke("sendCommand1", new object[] {
+                        target,
+                        message,
+                        fromId});
+        }
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1586.0")]
