@@ -20,6 +20,7 @@ static class Program
             case "licence": serve = LicenceServer.Serve; break;
             case "webdav": WebDavCalendarServer.DataFile = args[2]; serve = WebDavCalendarServer.Serve; break;
             case "webapi": WebApiFileServer.Folder = args[2]; WebApiFileServer.Token = args[3]; serve = WebApiFileServer.Serve; break;
+            case "webservice": serve = WebServiceServer.Start(args[2]); break;
             default: Console.Error.WriteLine("unknown kind " + args[0]); return 1;
         }
         Console.WriteLine(args[0] + " listening on port " + args[1]);
