@@ -64,4 +64,22 @@ static class Programs
         p.StandardOutput.ReadLine(); // "... listening on port N"
         return p;
     }
+
+    // A client under the host window stand-in ({hwnd} in an argument is the host's handle); the
+    // caller kills it.
+    public static Process Host(string client, params string[] args)
+    {
+        var all = new string[args.Length + 1];
+        all[0] = Path.Combine(Dir, client);
+        args.CopyTo(all, 1);
+        return Start("Host.exe", Dir, all);
+    }
+
+    // The next line a started program prints, waited for at most the given seconds.
+    public static string ReadLine(Process p, int seconds)
+    {
+        var line = p.StandardOutput.ReadLineAsync();
+        if (!line.Wait(seconds * 1000)) throw new TimeoutException("no line from " + p.StartInfo.Arguments);
+        return line.Result;
+    }
 }
