@@ -863,7 +863,7 @@ namespace BraraZo
             {
                 // Normalizes both paths and forces a trailing separator, so a sibling such as
                 // "videos2" does not pass the prefix test. Any path error counts as outside.
-                String basePath = Path.GetFullPath(mediasPath + "\\videos\\").TrimEnd('\\') + "\\";
+                String basePath = Path.GetFullPath(mediasPath + "\\videos\\").TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 String fullPath = Path.GetFullPath(path);
                 return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
             }

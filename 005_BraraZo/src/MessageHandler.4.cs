@@ -243,6 +243,11 @@ namespace BraraZo
             connected = 1;
             sendStateNbError = 0;
             myNumID = myNumIDPlayer;
+            // Les dossiers à synchroniser de ce lecteur (nv\ftpParameters.xml, venu en blf).
+            if (System.IO.File.Exists(braralinPath + "\\nv\\ftpParameters.xml"))
+            {
+                gereFTPParameters(System.IO.File.ReadAllText(braralinPath + "\\nv\\ftpParameters.xml"));
+            }
             writeState(1, "connected, session " + myNumID.ToString());
             timer2.Change(0, timer2Interval);
         }

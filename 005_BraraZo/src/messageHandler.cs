@@ -42,14 +42,13 @@ namespace BraraZo
                         posSeparateur = line.IndexOf(',');
                         if (posSeparateur == -1)
                         {
-                            // One line without a comma ends the whole parse, so every line after
-                            // it is dropped, not just that one.
-                            return;
+                            // A line without a comma is skipped; the lines after it are still read.
+                            continue;
                         }
                         string dateServer = line.Substring(0, posSeparateur);
                         filename = line.Substring(posSeparateur + 1);
                         //remplace chemin total par relatif
-                        filename = filename.Replace(@"c:\braralin\", "");
+                        filename = filename.Replace(@"c:\tvtools\", "");
                         bool dwnload = true;
 
                         string filenameLoc = mediasPath + @"\" + filename;
@@ -175,14 +174,14 @@ namespace BraraZo
             }
         }
         /// <summary>
-        /// The root gets exactly one trailing backslash, so "C:\m" does not pass as a prefix of
+        /// The root gets exactly one trailing separator, so "C:\m" does not pass as a prefix of
         /// "C:\media". The comparison ignores case to match Windows paths.
         /// </summary>
         private static bool isInsideFolder(string baseFolder, string name)
         {
             try
             {
-                string root = Path.GetFullPath(baseFolder + "\\").TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(baseFolder + "\\").TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(baseFolder + "\\" + name);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
@@ -193,8 +192,7 @@ namespace BraraZo
         }
         /// <summary>
         /// Returns the index of the nth occurrence of value, or -1. Example: for "a¤b¤c", nth=2
-        /// gives 3. If there are fewer occurrences, the recursion restarts at index 0 after a -1
-        /// and can give a wrong index instead of -1.
+        /// gives 3. If there are fewer occurrences, it gives -1.
         /// </summary>
         public int IndexOfNth(string input, string value, int startIndex, int nth)
         {
@@ -202,7 +200,8 @@ namespace BraraZo
                 return -1;
             if (nth == 1)
                 return input.IndexOf(value, startIndex);
-            return IndexOfNth(input, value, input.IndexOf(value, startIndex) + 1, --nth);
+            int pos = input.IndexOf(value, startIndex);
+            return pos == -1 ? -1 : IndexOfNth(input, value, pos + 1, --nth);
         }
         public void updateBlfINfo(ixbeLioFile b)
         {

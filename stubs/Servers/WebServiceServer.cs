@@ -4,6 +4,7 @@
 // TVToolsService (one per web method), its arguments are read by parameter name and its result is
 // written with XmlSerializer in the proxy's namespace; an exception becomes a SOAP fault.
 // Each call and its answer are added to <folder>/received.txt.
+// A GET is a file download from <folder>/medias (TVToolsService.Commands.cs).
 using System;
 using System.IO;
 using System.Linq;
@@ -31,6 +32,11 @@ static class WebServiceServer
 
     static void Serve(HttpListenerContext context)
     {
+        if (context.Request.HttpMethod == "GET")
+        {
+            service.ServeFile(context);
+            return;
+        }
         var request = new XmlDocument();
         request.Load(context.Request.InputStream);
         var call = (XmlElement)request.GetElementsByTagName("Body", Soap)[0].SelectSingleNode("*");
