@@ -1141,7 +1141,7 @@ namespace BraraZo
                     AjouteDebug("!!!! cleodeServer command received !!!!");
                     try
                     {
-                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\mustStartCleodeFromBraraLinWSClient.txt", false, Encoding.UTF8);
+                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\mustStartCleodeFromTVToolsWSClient.txt", false, Encoding.UTF8);
                         string s11 = gpp.var1.ToString();
                         sw.Write(s11);
                         sw.Close();
@@ -1159,7 +1159,7 @@ namespace BraraZo
                     AjouteDebug("!!!! delete cleodeServer command received !!!!");
                     try
                     {
-                        System.IO.File.Delete(braralinPath + "\\prive\\mustStartCleodeFromBraraLinWSClient.txt");
+                        System.IO.File.Delete(braralinPath + "\\prive\\mustStartCleodeFromTVToolsWSClient.txt");
 
                     }
                     catch { }
@@ -1170,7 +1170,7 @@ namespace BraraZo
                     AjouteDebug("!!!! lum parameters command received !!!! " + gpp.command1);
                     try
                     {
-                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\horaires.txt", false, Encoding.UTF8);
+                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\horaires.txt", false, Encoding.UTF8);
                         sw.Write(gpp.command1);
                         sw.Close();
                         sw.Dispose();
@@ -1246,14 +1246,14 @@ namespace BraraZo
 
         public bool deleteMessageCleode()
         {
-            string command = braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\command.txt";
+            string command = braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\command.txt";
             try
             {
                 System.IO.File.Delete(command);
             }
             catch
             { }
-            command = braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\answer.txt";
+            command = braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\answer.txt";
             try
             {
                 System.IO.File.Delete(command);
@@ -1267,7 +1267,7 @@ namespace BraraZo
             // Old command and answer files are removed first so a stale answer is not read as the
             // reply to this command.
             deleteMessageCleode();
-            string command = braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\command.txt";
+            string command = braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\command.txt";
             try
             {
                 StreamWriter sw = new StreamWriter(command, false);

@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Text;
+using Xunit;
+using Player = PlayerClientConnectTests.Player;
+
+// The server's commands to the player client: each one queued at the web-service stand-in as a
+// state reply "1!<id>!68¤<base64 GeneralParams>", run by the client under the host stand-in.
+public class PlayerClientCommandTests
+{
+    static string Command(int id, int com, params string[] fields)
+    {
+        var xml = new StringBuilder("<generalParams><com>" + com + "</com>");
+        for (int i = 0; i < fields.Length; i += 2)
+            xml.Append("<" + fields[i] + ">" + fields[i + 1] + "</" + fields[i] + ">");
+        return "1!" + id + "!68¤" + Convert.ToBase64String(Encoding.UTF8.GetBytes(xml + "</generalParams>"));
+    }
+
+    static string Write(Player p, string name, string text, DateTime date)
+    {
+        string file = Path.Combine(p.Dir, name);
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, text);
+        File.SetLastWriteTime(file, date);
+        return file;
+    }
+
+    static readonly DateTime Old = new DateTime(2022, 5, 12, 10, 11, 12);
+
+    static void WaitUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 100 && !done(); i++)
+            System.Threading.Thread.Sleep(200);
+    }
+
+    [Fact]
+    public void PlayDownloadsAFileWithAnotherDateOnlyThenHandsEachToThePlayer()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            Write(p, "videos/a.mp4", "local", Old);
+            Write(p, "medias/videos/b.mp4", "from the server", Old);
+            string url = "http://127.0.0.1:" + new Uri(File.ReadAllText(Path.Combine(p.Dir, "register.xml")).Split('>')[2].Split('<')[0]).Port + "/medias/videos/";
+            p.Queue("1", Command(42, 1, "command1", url + "a.mp4", "command2", "a.mp4", "command3", "12/05/2022 10:11:12"));
+            p.Queue("2", Command(42, 10, "command1", url + "b.mp4", "command2", "sub\\b.mp4", "command3", "13/06/2023 14:15:16"));
+            p.Start();
+            p.WaitFor("post 0x472 21 0");
+            string b = Path.Combine(p.Dir, "videos", "sub", "b.mp4");
+            WaitUntil(() => File.Exists(b) && File.ReadAllText(Path.Combine(p.Dir, "sendMessage01.xml")).Contains("<com>10</com>"));
+            Assert.Equal("from the server", File.ReadAllText(b));
+            Assert.Equal(new DateTime(2023, 6, 13, 14, 15, 16), File.GetLastWriteTime(b));
+            Assert.DoesNotContain("download medias/videos/a.mp4", p.Received);
+        }
+    }
+
+    [Fact]
+    public void RightsAreFetchedWrittenAndTheHostIsTold()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            Write(p, "generic1/27.txt", "<rights>r1</rights>", Old);
+            p.Queue("1", Command(42, 3));
+            p.Start();
+            p.WaitFor("post 0x3056 18 0");
+            Assert.Contains("<rights>r1</rights>", File.ReadAllText(Path.Combine(p.Dir, "rights.xml")));
+        }
+    }
+
+    [Fact]
+    public void MediaCheckListsTheMissingFilesAndRepliesTheCurrentOnes()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            Write(p, "videos/a.mp4", "a", Old);
+            Directory.CreateDirectory(Path.Combine(p.Dir, "prive", "temp"));
+            p.Queue("1", Command(42, 4, "command3", "11,a.mp4µ12/05/2022 10:11:12¤12,c.mp4¤13,a.mp4µ01/01/2020 00:00:00¤14,..\\..\\x.mp4"));
+            p.Start();
+            p.WaitFor("post 0x472 32 0");
+            Assert.Contains("<command1>videos\\c.mp4¤videos\\a.mp4</command1>", File.ReadAllText(Path.Combine(p.Dir, "prive", "temp", "TVTProjectorCommand.xml")));
+            WaitUntil(() => p.Received.Contains("command 42 7 "));
+            Assert.Contains("command 42 7 7!68!4!¤11" + Environment.NewLine, p.Received);
+        }
+    }
+
+    [Fact]
+    public void VideoWallCommandIsWrittenForTheHost()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            Directory.CreateDirectory(Path.Combine(p.Dir, "prive", "temp"));
+            p.Queue("1", Command(42, 5, "command1", "mur 2x2"));
+            p.Start();
+            p.WaitFor("post 0x472 33 0");
+            Assert.Contains("<command1>mur 2x2</command1>", File.ReadAllText(Path.Combine(p.Dir, "prive", "temp", "videoWallCommand.xml")));
+        }
+    }
+
+    // Code 30's list (the listing's own format, one line without a comma) is queued and fetched
+    // file after file with the server's dates; the sync log (8) then tells each file's status and
+    // the directory list (6) the synchronized folder.
+    [Fact]
+    public void SyncFetchesTheListedFilesInTurnThenLogAndListingTellTheResult()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            Write(p, "nv/ftpParameters.xml", "<everyWhereFTPParameters><evWSynchoDirectories><evWSynchoDirectory><pcID>7</pcID><dir>s</dir></evWSynchoDirectory></evWSynchoDirectories></everyWhereFTPParameters>", Old);
+            Write(p, "generic1/30.txt", "13/06/2023 14:15:16,c:\\tvtools\\videos\\s\\1.mp4\r\nsans virgule\r\n14/06/2023 08:00:00,c:\\tvtools\\videos\\s\\2.mp4\r\n,c:\\tvtools\\videos\\s\\3.mp4\r\n", Old);
+            Write(p, "medias/videos/s/1.mp4", "un", new DateTime(2023, 6, 13, 14, 15, 16));
+            Write(p, "medias/videos/s/2.mp4", "deux", new DateTime(2023, 6, 14, 8, 0, 0));
+            p.Start();
+            string two = Path.Combine(p.Dir, "videos", "s", "2.mp4");
+            WaitUntil(() => p.Received.Contains("download medias/videos/s/3.mp4 not found"));
+            Assert.Equal("deux", File.ReadAllText(two));
+            Assert.Equal(new DateTime(2023, 6, 14, 8, 0, 0), File.GetLastWriteTime(two));
+            Assert.Equal(new DateTime(2023, 6, 13, 14, 15, 16), File.GetLastWriteTime(Path.Combine(p.Dir, "videos", "s", "1.mp4")));
+            p.Queue("1", Command(43, 8));
+            p.Queue("2", Command(43, 6));
+            WaitUntil(() => p.Received.Contains("command 43 7 7!68!6!"));
+            Assert.Contains("    OK videos\\s\\2.mp4 status=OK", p.Received);
+            Assert.Contains("not OK videos\\s\\3.mp4", p.Received);
+            Assert.Contains("14/06/2023 08:00:00,c:\\tvtools\\videos\\s", p.Received);
+        }
+    }
+
+    [Fact]
+    public void JobFilesGoOutWithTheStateAndTheServersFilesAreWrittenWithItsDates()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            Write(p, "jobs/j1.xml", "<generalParams><com>1</com><command1>playlists\\p1.xml</command1></generalParams>", Old);
+            Write(p, "blf/playlists/p1.xml", "<playlist>p1</playlist>", new DateTime(2023, 3, 4, 5, 6, 7));
+            p.Start();
+            string file = Path.Combine(p.Dir, "playlists", "p1.xml");
+            WaitUntil(() => File.Exists(file));
+            Assert.Contains("blf=playlists\\p1.xml", p.Received);
+            Assert.Contains("<playlist>p1</playlist>", File.ReadAllText(file));
+            Assert.Equal(new DateTime(2023, 3, 4, 5, 6, 7), File.GetLastWriteTime(file));
+        }
+    }
+
+    // IndexOfNth finds the fields the state splice replaces; with fewer separators it says -1.
+    [Fact]
+    public void IndexOfNthGivesMinusOneWhenTheValueIsNotThereNTimes()
+    {
+        var handler = new BraraZo.MessageHandler();
+        Assert.Equal(3, handler.IndexOfNth("a¤b¤c", "¤", 0, 2));
+        Assert.Equal(-1, handler.IndexOfNth("a¤b¤c¤d¤e", "¤", 0, 8));
+        Assert.Equal(-1, handler.IndexOfNth("a¤b¤c¤d¤e", "¤", 0, 5));
+    }
+}
