@@ -8,8 +8,8 @@ namespace BraraZo
 {
     /// <summary>
     /// Petites fonctions appelées par les autres parties: dossiers, file des fichiers à
-    /// synchroniser, programmes lancés. Les téléchargements, la websocket, TVTCapture et le
-    /// serveur IP ne sont pas encore dans ce client: ils le notent dans le journal.
+    /// synchroniser, programmes lancés. Les transferts et le serveur websocket ne sont pas encore
+    /// dans ce client: ils le notent dans le journal (téléchargements: MessageHandler.6.cs).
     /// </summary>
     public partial class MessageHandler : NativeWindow
     {
