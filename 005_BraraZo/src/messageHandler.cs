@@ -42,14 +42,13 @@ namespace BraraZo
                         posSeparateur = line.IndexOf(',');
                         if (posSeparateur == -1)
                         {
-                            // One line without a comma ends the whole parse, so every line after
-                            // it is dropped, not just that one.
-                            return;
+                            // A line without a comma is skipped; the lines after it are still read.
+                            continue;
                         }
                         string dateServer = line.Substring(0, posSeparateur);
                         filename = line.Substring(posSeparateur + 1);
                         //remplace chemin total par relatif
-                        filename = filename.Replace(@"c:\braralin\", "");
+                        filename = filename.Replace(@"c:\tvtools\", "");
                         bool dwnload = true;
 
                         string filenameLoc = mediasPath + @"\" + filename;
@@ -175,14 +174,14 @@ namespace BraraZo
             }
         }
         /// <summary>
-        /// The root gets exactly one trailing backslash, so "C:\m" does not pass as a prefix of
+        /// The root gets exactly one trailing separator, so "C:\m" does not pass as a prefix of
         /// "C:\media". The comparison ignores case to match Windows paths.
         /// </summary>
         private static bool isInsideFolder(string baseFolder, string name)
         {
             try
             {
-                string root = Path.GetFullPath(baseFolder + "\\").TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(baseFolder + "\\").TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(baseFolder + "\\" + name);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
@@ -193,8 +192,7 @@ namespace BraraZo
         }
         /// <summary>
         /// Returns the index of the nth occurrence of value, or -1. Example: for "a¤b¤c", nth=2
-        /// gives 3. If there are fewer occurrences, the recursion restarts at index 0 after a -1
-        /// and can give a wrong index instead of -1.
+        /// gives 3. If there are fewer occurrences, it gives -1.
         /// </summary>
         public int IndexOfNth(string input, string value, int startIndex, int nth)
         {
@@ -202,7 +200,8 @@ namespace BraraZo
                 return -1;
             if (nth == 1)
                 return input.IndexOf(value, startIndex);
-            return IndexOfNth(input, value, input.IndexOf(value, startIndex) + 1, --nth);
+            int pos = input.IndexOf(value, startIndex);
+            return pos == -1 ? -1 : IndexOfNth(input, value, pos + 1, --nth);
         }
         public void updateBlfINfo(ixbeLioFile b)
         {
@@ -1142,7 +1141,7 @@ namespace BraraZo
                     AjouteDebug("!!!! cleodeServer command received !!!!");
                     try
                     {
-                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\mustStartCleodeFromBraraLinWSClient.txt", false, Encoding.UTF8);
+                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\mustStartCleodeFromTVToolsWSClient.txt", false, Encoding.UTF8);
                         string s11 = gpp.var1.ToString();
                         sw.Write(s11);
                         sw.Close();
@@ -1160,7 +1159,7 @@ namespace BraraZo
                     AjouteDebug("!!!! delete cleodeServer command received !!!!");
                     try
                     {
-                        System.IO.File.Delete(braralinPath + "\\prive\\mustStartCleodeFromBraraLinWSClient.txt");
+                        System.IO.File.Delete(braralinPath + "\\prive\\mustStartCleodeFromTVToolsWSClient.txt");
 
                     }
                     catch { }
@@ -1171,7 +1170,7 @@ namespace BraraZo
                     AjouteDebug("!!!! lum parameters command received !!!! " + gpp.command1);
                     try
                     {
-                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\horaires.txt", false, Encoding.UTF8);
+                        StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\horaires.txt", false, Encoding.UTF8);
                         sw.Write(gpp.command1);
                         sw.Close();
                         sw.Dispose();
@@ -1247,14 +1246,14 @@ namespace BraraZo
 
         public bool deleteMessageCleode()
         {
-            string command = braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\command.txt";
+            string command = braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\command.txt";
             try
             {
                 System.IO.File.Delete(command);
             }
             catch
             { }
-            command = braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\answer.txt";
+            command = braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\answer.txt";
             try
             {
                 System.IO.File.Delete(command);
@@ -1268,7 +1267,7 @@ namespace BraraZo
             // Old command and answer files are removed first so a stale answer is not read as the
             // reply to this command.
             deleteMessageCleode();
-            string command = braralinPath + "\\prive\\dotnet\\BraraLinWSClient\\Cleode\\command.txt";
+            string command = braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\command.txt";
             try
             {
                 StreamWriter sw = new StreamWriter(command, false);
