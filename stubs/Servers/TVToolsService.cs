@@ -18,9 +18,11 @@ public class ServiceSettings
 partial class TVToolsService
 {
     readonly ServiceSettings settings;
+    readonly string folder;
 
     public TVToolsService(string folder)
     {
+        this.folder = folder;
         using (var file = File.OpenRead(Path.Combine(folder, "service.xml")))
         {
             settings = (ServiceSettings)new XmlSerializer(typeof(ServiceSettings)).Deserialize(file);
