@@ -1107,6 +1107,7 @@ namespace CalvoRix
                             break;
                     }
                     m.Result = (IntPtr)1;
+                    return;
                 }
             }
             base.WndProc(ref m);
@@ -1114,7 +1115,8 @@ namespace CalvoRix
 
         /// <summary>
         /// On cancel, the server is told to stop and the host gets 0x472/17 with no per-device
-        /// results. Otherwise the results go back as copy-data code 3.
+        /// results. On an error the host gets its text as copy-data code 6, then 0x472/17.
+        /// Otherwise the results go back as copy-data code 3.
         /// </summary>
         private void workerSendCommandPPC_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -1128,6 +1130,12 @@ namespace CalvoRix
             {
                     if (tvtrPPC == null) {
                         StateLabel.Text = "result from sendCommandPPC null!!!";
+                    }
+                    else if (tvtrPPC.error != null || tvtrPPC.res == null || tvtrPPC.resMess == null)
+                    {
+                        StateLabel.Text = "ERROR: " + (tvtrPPC.error ?? "no result from sendCommandPPC");
+                        SendMessageWithData(6, StateLabel.Text);
+                        PostMessage(myHwnd, 0x472, (IntPtr)17, (IntPtr)0);
                     }
                     else
                     {
@@ -1184,9 +1192,9 @@ namespace CalvoRix
                 }
                 catch (System.Exception error)
                 {
-                    // The exception text is kept only when an earlier poll returned a response; on
-                    // a first-call failure tvtrPPC stays null.
-                    if (tvtrPPC != null) tvtrPPC.error = error.Message.ToString();
+                    // The exception text is kept as the poll's error, even on a first-call failure.
+                    if (tvtrPPC == null) tvtrPPC = new TVToolsResponseSendCommandPPC();
+                    tvtrPPC.error = error.Message.ToString();
                     ilopLoop = 1;
                 }
                 System.Threading.Thread.Sleep(2500);
@@ -1331,7 +1339,7 @@ namespace CalvoRix
                 errorMess = String.Format("error2:Could not find file {0}", LocalFilePath);
                 return;
             }
-            if (stopCondition == 1) return;
+            if (stopCondition == 1) { errorMess = "canceled by user"; return; }
             long filesize = new System.IO.FileInfo(LocalFilePath).Length;
             byte[] array = new byte[ChunkSize]; // create a temporary buffer to hold bytes as we read them
             using(Stream inStream = new FileStream(LocalFilePath, FileMode.Open, FileAccess.Read))
@@ -1450,9 +1458,10 @@ namespace CalvoRix
                 // Ends the hash thread if an exception skipped the Join above.
                 if (HashThread.IsAlive) HashThread.Abort();
             }
-            // After a cancel the remote timestamp is left untouched.
+            // After a cancel the remote timestamp is left untouched and the cancel is reported.
             if (stopCondition == 1)//ne pas faire SetFileTime si stop utilisateur
             {
+                errorMess = "canceled by user";
                 return;
             }
             //set the file's timestamp
@@ -1487,6 +1496,7 @@ namespace CalvoRix
             }
             IncludeHashVerification = myHash;
             //Initialize
+            NumRetries = 0;
             Offset = 0;
             int iNum = 0; //iterative step count
             int returnVal = 0; //Signal to return (0 Error, 1 Completed Successfully)
@@ -1645,12 +1655,13 @@ namespace CalvoRix
                     //Give back a second for the other thread to wrap things up
                     HashThread.Join();
                 }
-                // On a hash mismatch returnVal stays 0, so the temp file is kept and LocalFilePath
-                // is not replaced.
+                // On a hash mismatch returnVal stays 0, so the temp file is kept, LocalFilePath
+                // is not replaced and the error is reported.
                 if (LocalFileHash == RemoteFileHash)
                 {
                     returnVal = 1; //File was downloaded completely and successfully
                 }
+                else errorMess = "Error occurred during download: corrupted downloaded file";
 
             }
             else
