@@ -25,6 +25,13 @@ public class PlayerClientCommandTests
         return file;
     }
 
+    // A program the client starts, where it looks for it.
+    static void Install(Player p, string exe, string dir)
+    {
+        Directory.CreateDirectory(Path.Combine(p.Dir, dir));
+        File.Copy(Path.Combine(Programs.Dir, exe), Path.Combine(p.Dir, dir, exe));
+    }
+
     static readonly DateTime Old = new DateTime(2022, 5, 12, 10, 11, 12);
 
     static void WaitUntil(Func<bool> done)
@@ -135,6 +142,46 @@ public class PlayerClientCommandTests
             Assert.Contains("blf=playlists\\p1.xml", p.Received);
             Assert.Contains("<playlist>p1</playlist>", File.ReadAllText(file));
             Assert.Equal(new DateTime(2023, 3, 4, 5, 6, 7), File.GetLastWriteTime(file));
+        }
+    }
+
+    static void StartBooking(Player p)
+    {
+        Install(p, "TVTBooking.exe", "prive/dotnet/TVTBooking");
+        Write(p, "generic1/31.txt", "<config><bookingFile>salle1.xml</bookingFile><bookings><b>9h Dupont</b></bookings></config>", Old);
+        p.Queue("1", Command(42, 20));
+        p.Start();
+        WaitUntil(() => File.Exists(Path.Combine(p.Dir, "misc", "booking", "salle1.xml")));
+        Assert.Single(p.Started());
+    }
+
+    // Booking on (20): the program is started with the server's config (31); once it has announced
+    // itself (0x0476/25), its booking file goes up (32), again when it changes.
+    [Fact]
+    public void BookingStartsWithItsConfigAndItsChangedFileGoesUp()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            StartBooking(p);
+            p.Send("post 0x476 25 1");
+            WaitUntil(() => p.Received.Contains("generic1 32 7 salle1.xml <bookings><b>9h Dupont</b></bookings>"));
+            Write(p, "misc/booking/salle1.xml", "<bookings><b>11h Durand</b></bookings>", DateTime.Now);
+            WaitUntil(() => p.Received.Contains("generic1 32 7 salle1.xml <bookings><b>11h Durand</b></bookings>"));
+            Assert.Contains("generic1 32 7 salle1.xml <bookings><b>11h Durand</b></bookings>", p.Received);
+        }
+    }
+
+    // Booking off (21): the program is killed and the marker that lets it start is gone.
+    [Fact]
+    public void BookingStopEndsTheProgram()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            StartBooking(p);
+            p.Queue("2", Command(42, 21));
+            WaitUntil(() => !p.Started().GetEnumerator().MoveNext());
+            Assert.Empty(p.Started());
+            Assert.False(File.Exists(Path.Combine(p.Dir, "prive", "mustStartTVTBookingFromBraraLinWSClient.txt")));
         }
     }
 

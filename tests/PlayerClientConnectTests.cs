@@ -72,10 +72,24 @@ public class PlayerClientConnectTests
 
         public string Received => File.Exists(Path.Combine(Dir, "received.txt")) ? File.ReadAllText(Path.Combine(Dir, "received.txt")) : "";
 
+        // The processes started from this run's folder (the programs the client starts: Mono names them "mono").
+        public IEnumerable<int> Started()
+        {
+            foreach (string d in Directory.GetDirectories("/proc"))
+            {
+                string cmd = "";
+                try { cmd = File.ReadAllText(Path.Combine(d, "cmdline")); } catch (Exception) { }
+                if (cmd.Contains(Dir + "/"))
+                    yield return int.Parse(Path.GetFileName(d));
+            }
+        }
+
         public void Dispose()
         {
             foreach (var p in new[] { host, server })
                 try { if (p != null && !p.HasExited) p.Kill(); } catch (InvalidOperationException) { }
+            foreach (int id in Started())
+                try { Process.GetProcessById(id).Kill(); } catch (Exception) { }
         }
     }
 

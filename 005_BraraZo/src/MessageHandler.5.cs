@@ -61,11 +61,16 @@ namespace BraraZo
 
         public void kill(string exeName)
         {
-            foreach (Process pr in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exeName)))
+            foreach (Process pr in Process.GetProcesses())
             {
                 try
                 {
-                    pr.Kill();
+                    // Sous Mono un programme .NET porte le nom de mono: son exe est sur sa ligne de commande.
+                    string cmd = File.Exists("/proc/" + pr.Id + "/cmdline") ? File.ReadAllText("/proc/" + pr.Id + "/cmdline") : "";
+                    if (pr.ProcessName == Path.GetFileNameWithoutExtension(exeName) || cmd.Contains("/" + exeName + "\0"))
+                    {
+                        pr.Kill();
+                    }
                 }
                 catch (Exception e)
                 {
