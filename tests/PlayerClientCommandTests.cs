@@ -30,6 +30,7 @@ public class PlayerClientCommandTests
     {
         Directory.CreateDirectory(Path.Combine(p.Dir, dir));
         File.Copy(Path.Combine(Programs.Dir, exe), Path.Combine(p.Dir, dir, exe));
+        System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(p.Dir, dir, exe)).WaitForExit();
     }
 
     static readonly DateTime Old = new DateTime(2022, 5, 12, 10, 11, 12);
@@ -151,7 +152,7 @@ public class PlayerClientCommandTests
         Write(p, "generic1/31.txt", "<config><bookingFile>salle1.xml</bookingFile><bookings><b>9h Dupont</b></bookings></config>", Old);
         p.Queue("1", Command(42, 20));
         p.Start();
-        WaitUntil(() => File.Exists(Path.Combine(p.Dir, "misc", "booking", "salle1.xml")));
+        WaitUntil(() => File.Exists(Path.Combine(p.Dir, "misc", "booking", "salle1.xml")) && p.Started().GetEnumerator().MoveNext());
         Assert.Single(p.Started());
     }
 
@@ -182,6 +183,77 @@ public class PlayerClientCommandTests
             WaitUntil(() => !p.Started().GetEnumerator().MoveNext());
             Assert.Empty(p.Started());
             Assert.False(File.Exists(Path.Combine(p.Dir, "prive", "mustStartTVTBookingFromBraraLinWSClient.txt")));
+        }
+    }
+
+    static void StartDomotics(Player p, string boards)
+    {
+        Install(p, "TVTUbeeController.exe", Player.Cleode);
+        Write(p, "generic/41.txt", "<domoticServerExchange><domBats><domoticServerExchangeBat><batId>6</batId></domoticServerExchangeBat><domoticServerExchangeBat><batId>5</batId><zigbeeCapteur>1</zigbeeCapteur><ipx800s>"
+            + boards + "</ipx800s></domoticServerExchangeBat></domBats></domoticServerExchange>", Old);
+        p.Queue("1", Command(42, 22, "var1", "5"));
+        p.Start();
+        WaitUntil(() => p.Received.Contains(",99,1,domotic server started"));
+        Assert.Single(p.Started());
+    }
+
+    // Domotics on (22): the controller of building 5 (of two) is started and finds its device (99,1);
+    // its IPX800 boards are read, one answers (98,2), one refuses its key (98,1); the outputs and
+    // inputs go with sendState3, again when they change.
+    [Fact]
+    public void DomoticsStartsTheControllerAndReportsItsBoards()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            string states = Write(p, "states.txt", "R1 1\nR33 1\nD2 1\n", Old);
+            int port;
+            var board = Programs.Server("ipx800", out port, states, "k1");
+            try
+            {
+                string ipx = "<IPX800><id>{0}</id><argument>http://127.0.0.1;" + port + ";{1}</argument></IPX800>";
+                StartDomotics(p, string.Format(ipx, 11, "k1") + string.Format(ipx, 12, "mauvaise"));
+                WaitUntil(() => p.Received.Contains(",98,1,12") && p.Received.Contains("<I1>2</I1>"));
+                Assert.Contains(",98,2,11", p.Received);
+                Assert.Contains("<O1>1</O1>", p.Received);
+                Assert.Contains("<O2>2</O2>", p.Received);
+                File.WriteAllText(states, "R1 1\nR2 1\nR33 1\nD2 1\n");
+                WaitUntil(() => p.Received.Contains("<O1>3</O1>"));
+                Assert.Contains("<O1>3</O1>", p.Received);
+            }
+            finally
+            {
+                board.Kill();
+            }
+        }
+    }
+
+    // Domotics off (23): the controller is asked to stop (2,0,0), answers and ends.
+    [Fact]
+    public void DomoticsStopAsksTheControllerToEnd()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            StartDomotics(p, "");
+            p.Queue("2", Command(42, 23));
+            WaitUntil(() => !p.Started().GetEnumerator().MoveNext());
+            Assert.Empty(p.Started());
+            Assert.Equal("ok 2,0,0", File.ReadAllText(Path.Combine(p.Dir, Player.Cleode, "answer.txt")));
+        }
+    }
+
+    // Schedule reload (24): horaires.txt is written and the controller told "11,0,FF"; its event
+    // files go up as lines (34) and, the schedule ones (3), in the event table (35).
+    [Fact]
+    public void ScheduleReloadReachesTheControllerAndItsEventsGoUp()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            StartDomotics(p, "");
+            p.Queue("2", Command(42, 24, "command1", "08:00 18:00\n09:00 12:00"));
+            WaitUntil(() => p.Received.Contains("generic1 35 "));
+            Assert.Contains(",11,0,FF", p.Received);
+            Assert.Contains(",3,2,09:00 12:00", p.Received);
+            Assert.Contains("<numParam>08:00 18:00</numParam>", p.Received);
         }
     }
 

@@ -11,6 +11,7 @@ public class PlayerClientConnectTests
     internal sealed class Player : IDisposable
     {
         public readonly string Dir = Programs.NewFolder();
+        public const string Cleode = "prive/dotnet/TVToolsWSClient/Cleode";
         readonly BlockingCollection<string> lines = new BlockingCollection<string>();
         readonly List<string> seen = new List<string>();
         Process server, host;
@@ -42,6 +43,8 @@ public class PlayerClientConnectTests
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["LANG"] = "fr_FR.UTF-8";
+            // Mono finds a program started by its bare name (the domotics controller) on PATH only.
+            info.EnvironmentVariables["PATH"] = Path.Combine(Dir, Cleode) + ":" + Environment.GetEnvironmentVariable("PATH");
             host = Process.Start(info);
             host.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
             host.BeginOutputReadLine();
@@ -72,14 +75,14 @@ public class PlayerClientConnectTests
 
         public string Received => File.Exists(Path.Combine(Dir, "received.txt")) ? File.ReadAllText(Path.Combine(Dir, "received.txt")) : "";
 
-        // The processes started from this run's folder (the programs the client starts: Mono names them "mono").
+        // The programs the client started (their PATH names this run's folder; Mono names them "mono").
         public IEnumerable<int> Started()
         {
             foreach (string d in Directory.GetDirectories("/proc"))
             {
-                string cmd = "";
-                try { cmd = File.ReadAllText(Path.Combine(d, "cmdline")); } catch (Exception) { }
-                if (cmd.Contains(Dir + "/"))
+                string env = "";
+                try { env = File.ReadAllText(Path.Combine(d, "environ")); } catch (Exception) { }
+                if (env.Contains(Dir + "/") && d != "/proc/" + host.Id)
                     yield return int.Parse(Path.GetFileName(d));
             }
         }

@@ -8,7 +8,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: Servers.exe licence <port> | webdav <port> <calendar data file> | webapi <port> <folder> <token>");
+            Console.Error.WriteLine("usage: Servers.exe licence <port> | webdav <port> <calendar data file> | webapi <port> <folder> <token> | ipx800 <port> <states file> <api key>");
             return 1;
         }
         var listener = new HttpListener();
@@ -21,6 +21,7 @@ static class Program
             case "webdav": WebDavCalendarServer.DataFile = args[2]; serve = WebDavCalendarServer.Serve; break;
             case "webapi": WebApiFileServer.Folder = args[2]; WebApiFileServer.Token = args[3]; serve = WebApiFileServer.Serve; break;
             case "webservice": serve = WebServiceServer.Start(args[2]); break;
+            case "ipx800": Ipx800Board.StatesFile = args[2]; Ipx800Board.Key = args[3]; serve = Ipx800Board.Serve; break;
             default: Console.Error.WriteLine("unknown kind " + args[0]); return 1;
         }
         Console.WriteLine(args[0] + " listening on port " + args[1]);
