@@ -257,6 +257,21 @@ public class PlayerClientCommandTests
         }
     }
 
+    // A schedule that comes before domotics on is kept for the controller (its folder is made).
+    [Fact]
+    public void ScheduleBeforeDomoticsIsKept()
+    {
+        using (var p = new Player("secret", "7"))
+        {
+            p.Queue("1", Command(42, 24, "command1", "07:00 19:00"));
+            p.Start();
+            string cleode = Path.Combine(p.Dir, Player.Cleode);
+            WaitUntil(() => File.Exists(Path.Combine(cleode, "command.txt")));
+            Assert.Contains("07:00 19:00", File.ReadAllText(Path.Combine(cleode, "horaires.txt")));
+            Assert.Equal("11,0,FF", File.ReadAllText(Path.Combine(cleode, "command.txt")));
+        }
+    }
+
     // IndexOfNth finds the fields the state splice replaces; with fewer separators it says -1.
     [Fact]
     public void IndexOfNthGivesMinusOneWhenTheValueIsNotThereNTimes()

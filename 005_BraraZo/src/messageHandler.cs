@@ -1170,6 +1170,7 @@ namespace BraraZo
                     AjouteDebug("!!!! lum parameters command received !!!! " + gpp.command1);
                     try
                     {
+                        creeTousDirectory(braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\horaires.txt");
                         StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\horaires.txt", false, Encoding.UTF8);
                         sw.Write(gpp.command1);
                         sw.Close();
