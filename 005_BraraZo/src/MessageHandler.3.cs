@@ -120,7 +120,7 @@ namespace BraraZo
 		public string renteraString = "";
 		public System.DateTime lastSavedRenteraSauv=new System.DateTime(1900,1,1);
 
-		List<string> myEtatMulti = new List<string>();
+		List<string> myEtatMulti = new List<string>(new string[6]);
 
 		private FileDownloader2 fd = new FileDownloader2();
 		private FileDownloader2 fd2 = new FileDownloader2();

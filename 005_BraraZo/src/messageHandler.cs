@@ -573,7 +573,6 @@ namespace BraraZo
                                     oservice.sendState2(myNumID + (i + 1), myEtatMulti[i], 0,myCompanyID);
                                 }
                             }
-                            myEtat = "12.1.10¤BookingDoNotModify\\Schedule.xml¤08 / 01 08:50¤nothing.png¤0¤0 / 0 / 0¤0¤0¤¤¤BookingDoNotModify";
                             String sMessageSended = myEtat;
                             string syncDirsStr = "";
                             try
