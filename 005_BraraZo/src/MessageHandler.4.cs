@@ -175,6 +175,15 @@ namespace BraraZo
                             case "numVersionWS":
                                 numVersionWS = int.Parse(xmlReader.Value);
                                 break;
+                            case "webApiURL":
+                                webApiURL = xmlReader.Value;
+                                break;
+                            case "webApiToken":
+                                webApiToken = xmlReader.Value;
+                                break;
+                            case "webSocketServerPort":
+                                webSocketServerPort = int.Parse(xmlReader.Value);
+                                break;
                         }
                     }
                 }

@@ -93,23 +93,9 @@ namespace BraraZo
 
         void downloadNextFile() { pasDisponible("downloadNextFile"); }
         void downloadFile(string url, string localFile, DateTime dt, GeneralParams gpp) { pasDisponible("downloadFile " + url); }
-        void downloadFile2() { pasDisponible("downloadFile2"); uploadFL = 0; }
-        void downloadFile3() { pasDisponible("downloadFile3"); uploadFL = 0; }
-        void finDownload() { pasDisponible("finDownload"); }
         void envoieCommandeToIPServer(GeneralParams gpp) { pasDisponible("envoieCommandeToIPServer " + gpp.com.ToString()); }
         void startWebSocket(string url) { pasDisponible("startWebSocket"); }
         void endWebSocket() { }
-        void startWebsocketServer() { pasDisponible("startWebsocketServer"); }
-        void stopWebsocketServer() { }
         void traiteTVTCapture() { pasDisponible("traiteTVTCapture"); }
-        void worker1_DoWork(object sender, DoWorkEventArgs e) { pasDisponible("worker1 " + uploadFL.ToString()); }
-
-        /// <summary>
-        /// Libère le transfert, sinon COMAIN/4 resterait bloqué.
-        /// </summary>
-        void worker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            uploadFL = 0;
-        }
     }
 }
