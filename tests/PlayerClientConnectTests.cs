@@ -8,7 +8,7 @@ using Xunit;
 // The player client (005) under the host stand-in, against the web-service stand-in.
 public class PlayerClientConnectTests
 {
-    sealed class Player : IDisposable
+    internal sealed class Player : IDisposable
     {
         public readonly string Dir = Programs.NewFolder();
         readonly BlockingCollection<string> lines = new BlockingCollection<string>();

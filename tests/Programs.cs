@@ -62,6 +62,7 @@ static class Programs
         args.CopyTo(all, 2);
         var p = Start("Servers.exe", Dir, all);
         p.StandardOutput.ReadLine(); // "... listening on port N"
+        p.StandardOutput.BaseStream.CopyToAsync(Stream.Null); // what it prints of each call: a full pipe would stop it
         return p;
     }
 
