@@ -8,8 +8,8 @@ namespace BraraZo
 {
     /// <summary>
     /// Petites fonctions appelées par les autres parties: dossiers, file des fichiers à
-    /// synchroniser, programmes lancés. Les transferts et le serveur websocket ne sont pas encore
-    /// dans ce client: ils le notent dans le journal (téléchargements: MessageHandler.6.cs).
+    /// synchroniser, programmes lancés (téléchargements: MessageHandler.6.cs, transferts et
+    /// serveur websocket: MessageHandler.7.cs).
     /// </summary>
     public partial class MessageHandler : NativeWindow
     {
@@ -89,26 +89,6 @@ namespace BraraZo
             psi.FileName = Path.Combine(Path.GetFullPath(dir), "TVTBooking.exe");
             psi.WorkingDirectory = dir;
             Process.Start(psi);
-        }
-
-        void pasDisponible(string nom)
-        {
-            AjouteDebug(nom + ": pas disponible dans ce client");
-        }
-
-        void downloadFile2() { pasDisponible("downloadFile2"); uploadFL = 0; }
-        void downloadFile3() { pasDisponible("downloadFile3"); uploadFL = 0; }
-        void finDownload() { pasDisponible("finDownload"); }
-        void startWebsocketServer() { pasDisponible("startWebsocketServer"); }
-        void stopWebsocketServer() { }
-        void worker1_DoWork(object sender, DoWorkEventArgs e) { pasDisponible("worker1 " + uploadFL.ToString()); }
-
-        /// <summary>
-        /// Libère le transfert, sinon COMAIN/4 resterait bloqué.
-        /// </summary>
-        void worker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            uploadFL = 0;
         }
     }
 }
