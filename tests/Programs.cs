@@ -23,7 +23,8 @@ static class Programs
     {
         while (true)
         {
-            int port = random.Next(20000, 32000);
+            int port;
+            lock (random) port = random.Next(20000, 32000);
             var l = new TcpListener(IPAddress.Loopback, port);
             try { l.Start(); l.Stop(); return port; }
             catch (SocketException) { }
@@ -56,14 +57,21 @@ static class Programs
     // A stand-in server of stubs/Servers on a free port; the caller kills it.
     public static Process Server(string kind, out int port, params string[] args)
     {
-        port = FreePort();
-        var all = new string[args.Length + 2];
-        all[0] = kind; all[1] = port.ToString();
-        args.CopyTo(all, 2);
-        var p = Start("Servers.exe", Dir, all);
-        p.StandardOutput.ReadLine(); // "... listening on port N"
-        p.StandardOutput.BaseStream.CopyToAsync(Stream.Null); // what it prints of each call: a full pipe would stop it
-        return p;
+        for (int tries = 1; ; tries++)
+        {
+            port = FreePort();
+            var all = new string[args.Length + 2];
+            all[0] = kind; all[1] = port.ToString();
+            args.CopyTo(all, 2);
+            var p = Start("Servers.exe", Dir, all);
+            if (p.StandardOutput.ReadLine() != null) // "... listening on port N"
+            {
+                p.StandardOutput.BaseStream.CopyToAsync(Stream.Null); // what it prints of each call: a full pipe would stop it
+                return p;
+            }
+            p.WaitForExit(); // another test took the port meanwhile
+            if (tries == 5) throw new InvalidOperationException("Servers.exe " + kind + " does not start");
+        }
     }
 
     // A client under the host window stand-in ({hwnd} in an argument is the host's handle); the

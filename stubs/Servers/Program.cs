@@ -8,7 +8,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: Servers.exe licence <port> | webdav <port> <calendar data file> | webapi <port> <folder> <token> | ipx800 <port> <states file> <api key>");
+            Console.Error.WriteLine("usage: Servers.exe licence <port> | webdav <port> <calendar data file> | webapi <port> <folder> <token> | webservice <port> <folder> | ipx800 <port> <states file> <api key>");
             return 1;
         }
         var listener = new HttpListener();
