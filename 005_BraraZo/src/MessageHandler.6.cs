@@ -69,9 +69,10 @@ namespace BraraZo
 
         /// <summary>
         /// Fichier temporaire "_temp" à côté du fichier, renommé à la fin; la date est celle de la
-        /// tâche, sinon celle que le serveur donne (Last-Modified).
+        /// tâche, sinon celle que le serveur donne (Last-Modified). Pour un transfert demandé par
+        /// l'hôte (pourHote), l'avancement lui est envoyé et COMAIN/6 ou 24 l'arrête.
         /// </summary>
-        bool telecharge(DownloadTask t, FileDownloader2 fd)
+        bool telecharge(DownloadTask t, FileDownloader2 fd, bool pourHote = false)
         {
             string temp = Path.ChangeExtension(t.Path, null) + "_temp" + Path.GetExtension(t.Path);
             t.IsActive = true;
@@ -103,6 +104,10 @@ namespace BraraZo
                     {
                         while ((n = s.Read(buffer, 0, buffer.Length)) > 0)
                         {
+                            if (pourHote && (stopCondition == 1 || finDownloadDemande))
+                            {
+                                throw new OperationCanceledException("canceled by user");
+                            }
                             t.OutputStream.Write(buffer, 0, n);
                             recu += n;
                             if (fd != null && total > 0)
@@ -112,6 +117,10 @@ namespace BraraZo
                                     fd.pc = (int)(recu * 100 / total);
                                     fd.myEtat = fd.pc.ToString() + "% " + fd.filename;
                                 }
+                            }
+                            if (pourHote)
+                            {
+                                envoiePourcentage(recu, total > 0 ? total : recu);
                             }
                         }
                     }

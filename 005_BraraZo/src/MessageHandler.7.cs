@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Net;
 using System.Threading;
 using System.Windows.Forms;
 using ExchangeSDK.Snippets.CSharp;
@@ -224,49 +223,11 @@ namespace BraraZo
                 fd2.pc = 0;
                 fd2.myEtat = "download";
             }
+            DownloadTask t = new DownloadTask(RemoteFileName, LocalFilePath, Path.GetFileName(LocalFilePath), new DateTime(1900, 1, 1), null);
+            t.BufferSize = myChunkSize * 1024;
             new Thread(() =>
             {
-                string etat = "ok";
-                try
-                {
-                    creeTousDirectory(LocalFilePath);
-                    HttpWebRequest req = (HttpWebRequest)WebRequest.Create(RemoteFileName);
-                    using (HttpWebResponse rep = (HttpWebResponse)req.GetResponse())
-                    using (Stream s = rep.GetResponseStream())
-                    using (FileStream fs = new FileStream(LocalFilePathTemp, FileMode.Create, FileAccess.Write))
-                    {
-                        byte[] buffer = new byte[myChunkSize * 1024];
-                        long fait = 0;
-                        int n;
-                        while ((n = s.Read(buffer, 0, buffer.Length)) > 0)
-                        {
-                            if (stopCondition == 1 || finDownloadDemande)
-                            {
-                                etat = "canceled by user";
-                                break;
-                            }
-                            fs.Write(buffer, 0, n);
-                            fait += n;
-                            lock (fd2)
-                            {
-                                fd2.pc = rep.ContentLength > 0 ? (int)(fait * 100 / rep.ContentLength) : 0;
-                            }
-                            envoiePourcentage(fait, rep.ContentLength > 0 ? rep.ContentLength : fait);
-                        }
-                        fs.Close();
-                        if (etat == "ok")
-                        {
-                            File.Copy(LocalFilePathTemp, LocalFilePath, true);
-                            File.SetLastWriteTime(LocalFilePath, rep.LastModified);
-                        }
-                    }
-                    File.Delete(LocalFilePathTemp);
-                }
-                catch (Exception e)
-                {
-                    etat = e.Message;
-                }
-                finTransfert(fd2, etat);
+                finTransfert(fd2, telecharge(t, fd2, true) ? "ok" : t.Comment);
             }).Start();
         }
 
