@@ -1,5 +1,6 @@
 // Stand-in servers on localhost for the parts' outside hosts: Servers.exe <kind> <port> [arguments].
 using System;
+using System.IO;
 using System.Net;
 
 static class Program
@@ -29,6 +30,7 @@ static class Program
         {
             var context = listener.GetContext();
             try { serve(context); }
+            catch (IOException e) when (e.InnerException is System.Net.Sockets.SocketException) { Console.Error.WriteLine(e.Message); context.Response.Abort(); continue; } // the client hung up mid-answer
             catch (Exception e) { Console.Error.WriteLine(e); context.Response.StatusCode = 500; }
             context.Response.Close();
         }
