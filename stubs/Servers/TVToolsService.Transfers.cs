@@ -144,14 +144,11 @@ partial class TVToolsService
     // The next queued reply, taken from the queue.
     public TVToolsResponse sendCommandDatabase(string command)
     {
-        string queue = Path.Combine(folder, "database");
-        string next = Directory.Exists(queue) ? Directory.GetFiles(queue).OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault() : null;
-        if (next == null)
+        string reply = TakeOldest(Path.Combine(folder, "database"));
+        if (reply == null)
         {
             return new TVToolsResponse { error = "no reply queued" };
         }
-        string reply = File.ReadAllText(next);
-        File.Delete(next);
         return new TVToolsResponse { res = reply };
     }
 

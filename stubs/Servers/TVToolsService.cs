@@ -2,7 +2,10 @@
 // with one company whose name, password, id and first session id come from <folder>/service.xml:
 //   <service><company>demo</company><password>secret</password><companyID>7</companyID>
 //   <nextSessionID>1</nextSessionID></service>
+using System;
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Xml.Serialization;
 using TVToolsWSClient.TVToolsWS;
 
@@ -44,5 +47,18 @@ partial class TVToolsService
             return 0;
         }
         return settings.nextSessionID++;
+    }
+
+    // The oldest file (by name) of a queue folder, taken out of it: its text, or null when none.
+    string TakeOldest(string dir)
+    {
+        string first = Directory.Exists(dir) ? Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault() : null;
+        if (first == null)
+        {
+            return null;
+        }
+        string text = File.ReadAllText(first, Encoding.UTF8);
+        File.Delete(first);
+        return text;
     }
 }

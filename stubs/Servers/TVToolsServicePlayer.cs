@@ -14,19 +14,8 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.BZip2;
+using BraraZo;
 using TVToolsWSClient.TVToolsWS;
-
-public class fourreTout
-{
-    public List<ixbeLioFile> blf;
-}
-
-public class ixbeLioFile
-{
-    public string name;
-    public DateTime dt;
-    public byte[] res;
-}
 
 partial class TVToolsService
 {
@@ -40,15 +29,7 @@ partial class TVToolsService
         string players = In("players.txt");
         if (!File.Exists(players) || !File.ReadAllLines(players).Any(l => l.Trim() == id.ToString()))
             return "no entry for session " + id;
-        string dir = In("commands");
-        if (!Directory.Exists(dir))
-            return "";
-        string first = Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault();
-        if (first == null)
-            return "";
-        string command = File.ReadAllText(first, Encoding.UTF8);
-        File.Delete(first);
-        return command;
+        return TakeOldest(In("commands")) ?? "";
     }
 
     public string sendState2(int id, string state, int v, int companyId)
