@@ -564,7 +564,7 @@ namespace BraraZo
                 foreach (String d in Directory.GetDirectories(sDir))
                 {
                     int todo = 1;
-                    String dd = d.Substring(d.LastIndexOf('\\') + 1);
+                    String dd = d.Substring(d.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1);
                     // Excluded folder names use prefix matches, so for example "template" is also
                     // skipped by the "temp" rule. Matching ignores case.
                     if (dd.StartsWith("pattern", StringComparison.InvariantCultureIgnoreCase)) todo = 0;
@@ -584,7 +584,7 @@ namespace BraraZo
                 foreach (String f in Directory.GetFiles(sDir))
                 {
                     int todo = 1;
-                    String ff = f.Substring(f.LastIndexOf('\\') + 1);
+                    String ff = f.Substring(f.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1);
                     if (f.Contains("_temp.")) todo = 0;
                     if (ff.Equals("thumbs.db", StringComparison.InvariantCultureIgnoreCase)) todo = 0;
                     if (ff.Equals(".DS_Store", StringComparison.InvariantCultureIgnoreCase)) todo = 0;
@@ -617,7 +617,7 @@ namespace BraraZo
                         // Each line is "lastWriteTime,c:\tvtools\relative path". The time uses the
                         // current culture, and the path is built relative to Racine with a fixed
                         // prefix, whatever the actual root is.
-                        sb.AppendLine(fi.LastWriteTime.ToString() + ",c:\\tvtools\\" + f.Substring(Racine.Length + 1));
+                        sb.AppendLine(fi.LastWriteTime.ToString() + ",c:\\tvtools\\" + f.Substring(Racine.Length + 1).Replace(Path.DirectorySeparatorChar, '\\'));
                     }
                 }
             }

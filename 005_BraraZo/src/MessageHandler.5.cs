@@ -48,13 +48,20 @@ namespace BraraZo
         }
 
         /// <summary>
-        /// Appelé sous lock(dml); un fichier déjà dans la file n'est pas ajouté deux fois.
+        /// Appelé sous lock(dml); un fichier déjà dans la file n'est pas ajouté deux fois: fini (OK
+        /// ou pas), il est remis à faire; à faire ou en cours, il y reste.
         /// </summary>
         void ajouteADml(downloadMedia dm)
         {
-            if (dml.Find(x => x.filename == dm.filename) == null)
+            downloadMedia deja = dml.Find(x => x.filename == dm.filename);
+            if (deja == null)
             {
                 dml.Add(dm);
+            }
+            else if (deja.status != 0)
+            {
+                deja.status = 0;
+                deja.etat = "";
             }
         }
 
