@@ -105,16 +105,21 @@ public class PlayerClientCommandTests
 
     // Code 30's list (the listing's own format, one line without a comma) is queued and fetched
     // file after file with the server's dates; the sync log (8) then tells each file's status and
-    // the directory list (6) the synchronized folder.
+    // the directory list (6) the synchronized folder, its subfolders but temp and thumbs.db. A
+    // second sync (7) fetches again a file changed on the server and one missing the first time.
     [Fact]
     public void SyncFetchesTheListedFilesInTurnThenLogAndListingTellTheResult()
     {
         using (var p = new Player("secret", "7"))
         {
             Write(p, "nv/ftpParameters.xml", "<everyWhereFTPParameters><evWSynchoDirectories><evWSynchoDirectory><pcID>7</pcID><dir>s</dir></evWSynchoDirectory></evWSynchoDirectories></everyWhereFTPParameters>", Old);
-            Write(p, "generic1/30.txt", "13/06/2023 14:15:16,c:\\tvtools\\videos\\s\\1.mp4\r\nsans virgule\r\n14/06/2023 08:00:00,c:\\tvtools\\videos\\s\\2.mp4\r\n,c:\\tvtools\\videos\\s\\3.mp4\r\n", Old);
+            string list = "13/06/2023 14:15:16,c:\\tvtools\\videos\\s\\1.mp4\r\nsans virgule\r\n14/06/2023 08:00:00,c:\\tvtools\\videos\\s\\2.mp4\r\n,c:\\tvtools\\videos\\s\\3.mp4\r\n";
+            Write(p, "generic1/30.txt", list, Old);
             Write(p, "medias/videos/s/1.mp4", "un", new DateTime(2023, 6, 13, 14, 15, 16));
             Write(p, "medias/videos/s/2.mp4", "deux", new DateTime(2023, 6, 14, 8, 0, 0));
+            Write(p, "videos/s/d/e/f.mp4", "f", Old);
+            Write(p, "videos/s/d/temp/t.mp4", "t", Old);
+            Write(p, "videos/s/d/thumbs.db", "t", Old);
             p.Start();
             string two = Path.Combine(p.Dir, "videos", "s", "2.mp4");
             WaitUntil(() => p.Received.Contains("download medias/videos/s/3.mp4 not found"));
@@ -127,6 +132,17 @@ public class PlayerClientCommandTests
             Assert.Contains("    OK videos\\s\\2.mp4 status=OK", p.Received);
             Assert.Contains("not OK videos\\s\\3.mp4", p.Received);
             Assert.Contains("14/06/2023 08:00:00,c:\\tvtools\\videos\\s", p.Received);
+            Assert.Contains("12/05/2022 10:11:12,c:\\tvtools\\videos\\s\\d\\e\\f.mp4", p.Received);
+            Assert.DoesNotContain("t.mp4", p.Received);
+            Assert.DoesNotContain("thumbs.db", p.Received);
+            Write(p, "generic1/30.txt", list.Replace("13/06/2023 14:15:16", "15/06/2023 09:00:00"), Old);
+            Write(p, "medias/videos/s/1.mp4", "un bis", new DateTime(2023, 6, 15, 9, 0, 0));
+            Write(p, "medias/videos/s/3.mp4", "trois", Old);
+            p.Queue("3", Command(43, 7));
+            string one = Path.Combine(p.Dir, "videos", "s", "1.mp4"), three = Path.Combine(p.Dir, "videos", "s", "3.mp4");
+            WaitUntil(() => File.GetLastWriteTime(three) == Old && File.GetLastWriteTime(one) == new DateTime(2023, 6, 15, 9, 0, 0));
+            Assert.Equal("un bis", File.ReadAllText(one));
+            Assert.Equal("trois", File.ReadAllText(three));
         }
     }
 
