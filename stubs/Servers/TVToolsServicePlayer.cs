@@ -47,7 +47,7 @@ partial class TVToolsService
         var send = new List<ixbeLioFile>();
         foreach (var b in names)
         {
-            string file = In(Path.Combine("blf", b.name));
+            string file = In(Path.Combine("blf", b.name.Replace('\\', '/')));
             if (File.Exists(file) && File.GetLastWriteTime(file) != b.dt)
                 send.Add(new ixbeLioFile { name = b.name, dt = File.GetLastWriteTime(file), res = Zip(File.ReadAllText(file, Encoding.UTF8)) });
         }
