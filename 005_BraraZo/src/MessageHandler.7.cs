@@ -19,7 +19,6 @@ namespace BraraZo
     {
         int NumRetries = 0;
         long Offset = 0;
-        Thread HashThread;
         string LocalFileHash = "";
         string RemoteFileHash = "";
         string webApiURL = "";
