@@ -11,6 +11,7 @@ public class ExpressionTests
         {
             if (name == "Category") args.Result = "Sales";
             if (name == "count") args.Result = 3;
+            if (name == "IsTrue") args.Result = 1;
         };
         return expression.Evaluate();
     }
@@ -39,6 +40,7 @@ public class ExpressionTests
     [InlineData("-[count]", -3)]
     [InlineData("'n' + 1", "n1")]
     [InlineData("True && FALSE", false)]
+    [InlineData("'True' + [IsTrue]", "True1")]
     [InlineData("#2024-01-02 08:00# > #2024-01-02#", true)]
     public void Types(string text, object expected)
     {

@@ -15,7 +15,7 @@ namespace Evaluant.Calculator
         public Expression(string expression)
         {
             // Normalization happens before lexing, so the grammar needs only lowercase literals.
-            // It also rewrites matches inside names and strings, e.g. Trueblood becomes trueblood.
+            // Only whole words outside strings, dates and [names] change: 'True' and Trueblood stay.
             expression = Normalize(expression);
 
             ICharStream input = new ANTLRStringStream(expression);
@@ -60,8 +60,8 @@ namespace Evaluant.Calculator
         private string Normalize(string expression)
         {
             // Cas 2 - n1 Case Insensitive
-            expression = Regex.Replace(expression, @"(TRUE|true|True)", "true");
-            expression = Regex.Replace(expression, @"(FALSE|false|False)", "false");
+            expression = Regex.Replace(expression, @"'(\\.|[^'\\])*'|#[^#]*#|\[[^\]]*\]|\b(TRUE|true|True)\b", m => m.Groups[2].Success ? "true" : m.Value);
+            expression = Regex.Replace(expression, @"'(\\.|[^'\\])*'|#[^#]*#|\[[^\]]*\]|\b(FALSE|false|False)\b", m => m.Groups[2].Success ? "false" : m.Value);
             return expression;
         }
 
