@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
@@ -160,6 +161,32 @@ public class PlayerClientHostMessageTests
             {
                 server.Kill();
             }
+        }
+    }
+
+    // A web API download (mode 4) that the host stops (24) before the API has answered: its
+    // worker ends later, when the API goes away, and the player goes on.
+    [Fact]
+    public void AStoppedWebApiDownloadLeavesThePlayerRunning()
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0); // takes the connection, never answers
+        silent.Start();
+        using (var p = new Player("secret", "7"))
+        {
+            string settings = Path.Combine(p.Dir, "register.xml");
+            File.WriteAllText(settings, File.ReadAllText(settings).Replace("</settings>", "<webApiURL>http://127.0.0.1:"
+                + ((IPEndPoint)silent.LocalEndpoint).Port + "</webApiURL><webApiToken>jeton</webApiToken></settings>"));
+            p.Start();
+            p.WaitFor("post 0x472 11 ");
+            Until(p, "state3 7 ok");
+            Message0(p, 9, "7!" + Path.Combine(p.Dir, "got", "w.bin") + "!w.bin");
+            p.Send("post 0x3056 24 0");
+            p.WaitFor("post 0x472 12 2");
+            Thread.Sleep(4000);
+            silent.Stop();
+            Thread.Sleep(1000);
+            p.Send("post 0x3056 5 0");
+            p.WaitFor("post 0x472 15 ");
         }
     }
 }

@@ -102,22 +102,26 @@ namespace ExchangeSDK.Snippets.CSharp
                     try
                     {
                         // Cancels only a run that is still live. A source already cancelled by
-                        // CancelDownload is just disposed.
+                        // CancelDownload is not cancelled again.
+                        bool workerEnded = true;
                         if (_cts != null && !_cts.IsCancellationRequested)
                         {
                             _cts.Cancel();
-                            // Gives the worker up to 3 seconds to signal after the cancel.
-                            // Disposal continues whether or not it did.
-                            _downloadCompletedEvent.WaitOne(3000);
+                        }
+                        if (_cts != null)
+                        {
+                            // Gives the worker up to 3 seconds to signal after the cancel. A worker
+                            // still running keeps its source and event, left to the collector.
+                            workerEnded = _downloadCompletedEvent.WaitOne(3000);
                         }
 
-                        if (_cts != null)
+                        if (_cts != null && workerEnded)
                         {
                             _cts.Dispose();
                             _cts = null;
                         }
 
-                        if (_downloadCompletedEvent != null)
+                        if (_downloadCompletedEvent != null && workerEnded)
                         {
                             _downloadCompletedEvent.Dispose();
                             _downloadCompletedEvent = null;
