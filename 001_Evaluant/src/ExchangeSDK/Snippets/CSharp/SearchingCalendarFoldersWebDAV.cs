@@ -80,6 +80,8 @@ namespace ExchangeSDK.Snippets.CSharp
 			appSettings.Load(configFile);
 
 			StreamWriter logFile = new StreamWriter("calendriervcLog.txt");
+			// Each line reaches the file at once, even when a bad date or output path below stops the program.
+			logFile.AutoFlush = true;
 
 
 			calWebDAV = (string)appSettings.GetVal("CONFIG", "URL", calWebDAV);
