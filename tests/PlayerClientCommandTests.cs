@@ -288,6 +288,20 @@ public class PlayerClientCommandTests
         }
     }
 
+    // The play and sync downloads (DownloadTask) go through the system proxy at its own port.
+    [Fact]
+    public void DownloadsUseTheSystemProxyWithItsPort()
+    {
+        System.Net.IWebProxy system = System.Net.WebRequest.DefaultWebProxy;
+        try
+        {
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:3128");
+            var proxy = (System.Net.WebProxy)new DownloadTask().ResolveProxy();
+            Assert.Equal(new Uri("http://127.0.0.1:3128/"), proxy.Address);
+        }
+        finally { System.Net.WebRequest.DefaultWebProxy = system; }
+    }
+
     // IndexOfNth finds the fields the state splice replaces; with fewer separators it says -1.
     [Fact]
     public void IndexOfNthGivesMinusOneWhenTheValueIsNotThereNTimes()

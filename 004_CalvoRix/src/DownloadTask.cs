@@ -94,12 +94,12 @@ public sealed class DownloadTask
         }
 
         // Yields null, so no proxy is used, when the system proxy has no address or an empty path;
-        // otherwise only the host name is kept, dropping scheme and port.
+        // otherwise the host and its port are kept, dropping the scheme.
         if (proxy == null || proxy.Address == null || string.IsNullOrEmpty(proxy.Address.AbsolutePath))
         {
             return null;
         }
-        return proxy.Address.Host;
+        return proxy.Address.Authority;
     }
 
     public IWebProxy ResolveProxy()
