@@ -131,10 +131,11 @@ public sealed class GeneralParams
             // Decoding through a string and writing with CreateText (UTF-8 without BOM) can keep a
             // leading BOM from the XmlTextWriter as a character in the file.
             s = BytesToString(ms.ToArray());
-            // CreateText overwrites an existing file; the writer is not closed if Write throws.
-            writer = File.CreateText(path);
-            writer.Write(s);
-            writer.Close();
+            // CreateText overwrites an existing file; the writer is closed even if Write throws.
+            using (writer = File.CreateText(path))
+            {
+                writer.Write(s);
+            }
         }
         catch (Exception ex)
         {
@@ -155,9 +156,10 @@ public sealed class GeneralParams
         {
             // Any read or parse failure makes this method return null, so callers must check for
             // null before use.
-            reader = new StreamReader(path);
-            configContent = reader.ReadToEnd();
-            reader.Close();
+            using (reader = new StreamReader(path))
+            {
+                configContent = reader.ReadToEnd();
+            }
             // FromXml logs its own errors and then returns a default object instead of throwing,
             // so this method returns null only on read failures.
             sP = loadFromString(configContent);

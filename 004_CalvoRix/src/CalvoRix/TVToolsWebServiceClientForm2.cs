@@ -1786,23 +1786,21 @@ namespace CalvoRix
             // checks the server. The target is opened with CreateNew, so an existing local file
             // makes this throw.
             Req.ClientCertificates.Add(X509Certificate.CreateFromCertFile(myCertif));
-            HttpWebResponse res = (HttpWebResponse)(object) Req.GetResponse();
-
-            // open output and input stream
-            FileStream out1 = new FileStream(strLocalFile, FileMode.CreateNew);
-            Stream in1 = res.GetResponseStream();
-            while (true)
+            // open output and input stream, closed even when a read or write fails
+            using (HttpWebResponse res = (HttpWebResponse)(object) Req.GetResponse())
+            using (FileStream out1 = new FileStream(strLocalFile, FileMode.CreateNew))
+            using (Stream in1 = res.GetResponseStream())
             {
-                // read data
-                current = in1.Read(data, 0, 4096);
-                if (current == 0)
-                    break;
-                // write to fle
-                out1.Write(data, 0, current);
+                while (true)
+                {
+                    // read data
+                    current = in1.Read(data, 0, 4096);
+                    if (current == 0)
+                        break;
+                    // write to fle
+                    out1.Write(data, 0, current);
+                }
             }
-            out1.Close();
-            in1.Close();
-            res.Close();
         }
 
     }
