@@ -37,7 +37,7 @@ sealed class BoolHolder : ValueNode {
             this.SetEnum((global::System.Enum)global::System.Enum.ToObject(this.value.GetType(), ((Int64Holder)source).je()));
             break;
         case 20:
-            this.SetEnum((global::System.Enum)global::System.Enum.ToObject(this.value.GetType(), ((SingleHolder)source).vx()));
+            this.SetEnum((global::System.Enum)global::System.Enum.ToObject(this.value.GetType(), (long)((SingleHolder)source).vx()));
             break;
         case 2:
             this.SetEnum((global::System.Enum)global::System.Enum.ToObject(this.value.GetType(), ((UInt32Holder)source).bjq()));
