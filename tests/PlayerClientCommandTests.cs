@@ -269,7 +269,8 @@ public class PlayerClientCommandTests
             WaitUntil(() => p.Received.Contains("generic1 35 "));
             Assert.Contains(",11,0,FF", p.Received);
             Assert.Contains(",3,2,09:00 12:00", p.Received);
-            Assert.Contains("<numParam>08:00 18:00</numParam>", p.Received);
+            Assert.Contains("<numParam>1</numParam>", p.Received);
+            Assert.Contains(",3,1,08:00 18:00</com>", p.Received);
         }
     }
 

@@ -112,10 +112,10 @@ namespace BraraZo
                             {
                                 for (int i = 0; i < p.Elts.Count; i++)
                                 {
-                                    // Entries are keyed by (numCom, command text), not by
-                                    // numParam. A repeat replaces the stored line, so the file
-                                    // keeps only the latest record per key.
-                                    if (p.Elts[i].numCom == numCom && p.Elts[i].numParam == lastCommand)
+                                    // Entries are keyed by (numCom, numParam). A repeat replaces
+                                    // the stored line, so the file keeps only the latest record
+                                    // per key.
+                                    if (p.Elts[i].numCom == numCom && p.Elts[i].numParam == numParam.ToString())
                                     {
                                         flAdd = false;
                                         p.Elts[i].com = name;
@@ -126,7 +126,7 @@ namespace BraraZo
                             {
                                 TVTCleodeSauvElt e = new TVTCleodeSauvElt();
                                 e.numCom = numCom;
-                                e.numParam = lastCommand;
+                                e.numParam = numParam.ToString();
                                 e.com = name;
                                 p.Elts.Add(e);
                             }
@@ -456,6 +456,7 @@ namespace BraraZo
                             else
                             {
                                 System.Threading.Thread.Sleep(1000);
+                                if (myProcessCleode != null) myProcessCleode.Dispose();
                                 myProcessCleode = System.Diagnostics.Process.Start(psi);
                                 AjouteDebug("try to start a second time TVTUbeeController");
                             }
@@ -463,7 +464,8 @@ namespace BraraZo
                             int i = 0;
                             // Polls every 200 ms, 50 times, for about 10 s in total. A file
                             // containing 0 means the device was not found; any other number means
-                            // it started. A non-numeric value throws.
+                            // it started. A file still being written, not a number yet, is read
+                            // again at the next poll.
                             for (i = 0; i < 50; i++)
                             {
                                 Thread.Sleep(200);
@@ -474,7 +476,12 @@ namespace BraraZo
                                     reader1.Close();
                                     reader1.Dispose();
                                     AjouteDebug("ubeeState exist! state=" + info);
-                                    if (Int32.Parse(info) == 0)
+                                    int etatUbee;
+                                    if (!Int32.TryParse(info, out etatUbee))
+                                    {
+                                        continue;
+                                    }
+                                    if (etatUbee == 0)
                                     {
                                         commandRes = "99,0,cannot find Ubee !!!";
                                         break;

@@ -260,7 +260,7 @@ namespace BraraZo
                                     // The "hh" format is the 12-hour clock, so backups taken at
                                     // 01:00 and 13:00 on the same day share one name and overwrite
                                     // each other.
-                                    string s1 = braralinPath + "\\misc\\backup\\" + Path.GetFileNameWithoutExtension(s) + "\\" + dtt.ToString("yyyy-MM-dd-hhmmss") + ".xml";
+                                    string s1 = braralinPath + "\\misc\\backup\\" + Path.GetFileNameWithoutExtension(s) + "\\" + dtt.ToString("yyyy-MM-dd-HHmmss") + ".xml";
                                     creeTousDirectory(s1);
                                     sw = new StreamWriter(s1, false, Encoding.UTF8);
                                     sw.Write(st);

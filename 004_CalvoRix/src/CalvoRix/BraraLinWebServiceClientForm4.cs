@@ -174,6 +174,7 @@ namespace CalvoRix
                 else
                 {
                     System.Threading.Thread.Sleep(1000);
+                    if (myProcessCleode != null) myProcessCleode.Dispose();
                     myProcessCleode = System.Diagnostics.Process.Start(startInfo);
                     AjouteDebug("try to start a second time TVTUbeeController");
                 }
@@ -193,9 +194,12 @@ namespace CalvoRix
                         myFile2.Close();
                         myFile2.Dispose();
                         AjouteDebug("ubeeState exist! state=" + mystring2);
-                        // A non-integer state file throws here and ends the start with an
-                        // exception message, skipping the log upload and the timer restart.
-                        if(int.Parse(mystring2) == 0)
+                        // A state file still being written, not an integer yet, is read again
+                        // at the next poll.
+                        int etat;
+                        if (!int.TryParse(mystring2, out etat))
+                            continue;
+                        if(etat == 0)
                             retString = "99,0,cannot find Ubee !!!";
                         else
                             retString = "99,1,domotic server started";

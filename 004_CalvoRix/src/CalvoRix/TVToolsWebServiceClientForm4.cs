@@ -127,8 +127,9 @@ namespace CalvoRix
 			}
 			// Each recursive step searches again just past the previous hit and decrements nth.
 			// For example, with nth = 3 the method finds the 1st hit, then the 2nd, and returns
-			// the index of the 3rd.
-			return IndexOfNth(input, value, input.IndexOf(value, startIndex) + 1, --nth);
+			// the index of the 3rd; with fewer hits it returns -1.
+			int num = input.IndexOf(value, startIndex);
+			return (num == -1) ? (-1) : IndexOfNth(input, value, num + 1, --nth);
 		}
 
 		public void updateBlfINfo(busLuxFile b)
@@ -209,7 +210,7 @@ namespace CalvoRix
 							try
 							{
 								DateTime now = DateTime.Now;
-								string text3 = tvtoolsPath + "\\misc\\backup\\" + Path.GetFileNameWithoutExtension(text) + "\\" + now.ToString("yyyy-MM-dd-hhmmss") + ".xml";
+								string text3 = tvtoolsPath + "\\misc\\backup\\" + Path.GetFileNameWithoutExtension(text) + "\\" + now.ToString("yyyy-MM-dd-HHmmss") + ".xml";
 								creeTousDirectory(text3);
 								StreamWriter streamWriter2 = new StreamWriter(text3, append: false, Encoding.UTF8);
 								streamWriter2.Write(text2);
@@ -1131,7 +1132,7 @@ namespace CalvoRix
 						{
 							// One entry is kept per com and numParam pair. A newer record
 							// overwrites the older one instead of adding a duplicate.
-							if (p.Elts[i].numCom == result2 && p.Elts[i].numParam == text)
+							if (p.Elts[i].numCom == result2 && p.Elts[i].numParam == result3.ToString())
 							{
 								flag = false;
 								p.Elts[i].com = name;
@@ -1142,7 +1143,7 @@ namespace CalvoRix
 					{
 						TVTCleodeSauvElt tVTCleodeSauvElt = new TVTCleodeSauvElt();
 						tVTCleodeSauvElt.numCom = result2;
-						tVTCleodeSauvElt.numParam = text;
+						tVTCleodeSauvElt.numParam = result3.ToString();
 						tVTCleodeSauvElt.com = name;
 						p.Elts.Add(tVTCleodeSauvElt);
 					}
