@@ -257,9 +257,8 @@ namespace BraraZo
                                 try
                                 {
                                     DateTime dtt = DateTime.Now;
-                                    // The "hh" format is the 12-hour clock, so backups taken at
-                                    // 01:00 and 13:00 on the same day share one name and overwrite
-                                    // each other.
+                                    // "HH" is the 24-hour clock, so backups taken at 01:00 and
+                                    // 13:00 on the same day keep names of their own.
                                     string s1 = braralinPath + "\\misc\\backup\\" + Path.GetFileNameWithoutExtension(s) + "\\" + dtt.ToString("yyyy-MM-dd-HHmmss") + ".xml";
                                     creeTousDirectory(s1);
                                     sw = new StreamWriter(s1, false, Encoding.UTF8);

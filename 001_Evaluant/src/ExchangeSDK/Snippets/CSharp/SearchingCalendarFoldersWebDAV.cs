@@ -551,7 +551,7 @@ namespace ExchangeSDK.Snippets.CSharp
 				System.Console.WriteLine(e.Message);
 				logFile.WriteLine(e.Message);
 			} finally {
-				// Closing the writers is what flushes the output XML and the log to disk.
+				// Closing the writers flushes the output XML to disk and releases both files.
 				if (XMLSettingOut != null) {
 					XMLSettingOut.Close();
 				}
