@@ -60,8 +60,7 @@ namespace Evaluant.Calculator
         private string Normalize(string expression)
         {
             // Cas 2 - n1 Case Insensitive
-            expression = Regex.Replace(expression, @"'(\\.|[^'\\])*'|#[^#]*#|\[[^\]]*\]|\b(TRUE|true|True)\b", m => m.Groups[2].Success ? "true" : m.Value);
-            expression = Regex.Replace(expression, @"'(\\.|[^'\\])*'|#[^#]*#|\[[^\]]*\]|\b(FALSE|false|False)\b", m => m.Groups[2].Success ? "false" : m.Value);
+            expression = Regex.Replace(expression, @"'(\\.|[^'\\])*'|#[^#]*#|\[[^\]]*\]|\b(TRUE|true|True|FALSE|false|False)\b", m => m.Groups[2].Success ? m.Value.ToLowerInvariant() : m.Value);
             return expression;
         }
 

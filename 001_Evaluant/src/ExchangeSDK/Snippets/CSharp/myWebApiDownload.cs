@@ -103,17 +103,13 @@ namespace ExchangeSDK.Snippets.CSharp
                     {
                         // Cancels only a run that is still live. A source already cancelled by
                         // CancelDownload is not cancelled again.
-                        bool workerEnded = true;
                         if (_cts != null && !_cts.IsCancellationRequested)
                         {
                             _cts.Cancel();
                         }
-                        if (_cts != null)
-                        {
-                            // Gives the worker up to 3 seconds to signal after the cancel. A worker
-                            // still running keeps its source and event, left to the collector.
-                            workerEnded = _downloadCompletedEvent.WaitOne(3000);
-                        }
+                        // Gives the worker up to 3 seconds to signal after the cancel. A worker
+                        // still running keeps its source and event, left to the collector.
+                        bool workerEnded = _cts == null || _downloadCompletedEvent.WaitOne(3000);
 
                         if (_cts != null && workerEnded)
                         {
