@@ -34,8 +34,7 @@ namespace TVToolsOptions
                 // catch below.
                 startInfo.Verb = "runas";
 
-                Process process = null;
-                process = Process.Start(startInfo);
+                Process process = Process.Start(startInfo);
                 process.WaitForExit();
 
                 if (null != process)
