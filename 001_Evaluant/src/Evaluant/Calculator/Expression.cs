@@ -32,7 +32,7 @@ namespace Evaluant.Calculator
                 throw new ExpressionParserException(e.Message, expression);
             }
 
-            CommonTree ast = (CommonTree)parser.Tree;
+            CommonTree ast = parser.Tree;
             this._expression = LogicalExpression.Create(ast);
             this._evaluationVisitor = new EvaluationVisitor(this);
             this._expressionString = expression;

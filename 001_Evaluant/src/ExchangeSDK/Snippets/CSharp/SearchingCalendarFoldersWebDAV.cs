@@ -113,11 +113,10 @@ namespace ExchangeSDK.Snippets.CSharp
 			end_time = "";
 
 			start_time = (string)appSettings.GetVal("CONFIG", "STARTDATE", start_time);
-			DateTime dt = new DateTime();
 			// Conversion uses the current culture. .Date drops the time, so the range starts at
 			// local midnight before the UTC conversion: at UTC+2, local midnight becomes 22:00 of
 			// the previous day.
-			dt = Convert.ToDateTime(start_time);
+			DateTime dt = Convert.ToDateTime(start_time);
 			dt = dt.Date;
 			//convert into UTC
 			dt = dt.ToUniversalTime();
@@ -170,8 +169,7 @@ namespace ExchangeSDK.Snippets.CSharp
 			try {
 				// *** constructs the SEARCH request object to be sent
 				//the SEARCH request on Exchange calendar
-				string searchreq = null;
-				searchreq = "<?xml version=\"1.0\"?>";
+				string searchreq = "<?xml version=\"1.0\"?>";
 				searchreq = searchreq + "<g:searchrequest xmlns:g=\"DAV:\">";
 				searchreq = searchreq + "<g:sql>";
 				searchreq = searchreq + "SELECT \"urn:schemas:calendar:dtstart\",\"urn:schemas:calendar:dtend\", ";
@@ -208,11 +206,11 @@ namespace ExchangeSDK.Snippets.CSharp
 				webRequest.ContentLength = postdata.Length;
 				webRequest.ContentType = "text/xml";
 				Stream writeStream = webRequest.GetRequestStream();
-				writeStream.Write(postdata, 0, (int)(postdata.Length));
+				writeStream.Write(postdata, 0, postdata.Length);
 				writeStream.Close();
 
 				//get the response from the remote server
-				webResponse = (HttpWebResponse)webRequest.GetResponse();
+				webResponse = webRequest.GetResponse();
 				Stream responseStream = webResponse.GetResponseStream();
 
 				string response = "";
@@ -517,7 +515,7 @@ namespace ExchangeSDK.Snippets.CSharp
 								// A missing organizer element gives an empty string instead of an
 								// error.
 								if (organizerNodeList != null && organizerNodeList.Count > indItem) {
-									organizer = (string)organizerNodeList[indItem].InnerText;
+									organizer = organizerNodeList[indItem].InnerText;
 								} else {
 									organizer = "";
 								}
