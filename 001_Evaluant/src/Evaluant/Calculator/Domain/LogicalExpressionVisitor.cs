@@ -10,6 +10,6 @@ namespace Evaluant.Calculator.Domain
         public abstract void Visit(UnaryExpression expression);
         public abstract void Visit(Value expression);
         public abstract void Visit(Function function);
-        public abstract void Visit(Parameter function);
+        public abstract void Visit(Parameter parameter);
     }
 }
