@@ -39,10 +39,10 @@ namespace Evaluant.Calculator.Domain
                     return new Value(ast.Text, ValueType.Float);
 
                 case ExpressionParser.NOT:
-                    return new UnaryExpression(UnaryExpressionType.Not, Create((CommonTree)ast.GetChild(0))); ;
+                    return new UnaryExpression(UnaryExpressionType.Not, Create((CommonTree)ast.GetChild(0)));
 
                 case ExpressionParser.NEG:
-                    return new UnaryExpression(UnaryExpressionType.Negate, Create((CommonTree)ast.GetChild(0))); ;
+                    return new UnaryExpression(UnaryExpressionType.Negate, Create((CommonTree)ast.GetChild(0)));
 
                 case ExpressionParser.TIMES:
                     return new BinaryExpresssion(BinaryExpressionType.Times, Create((CommonTree)ast.GetChild(0)), Create((CommonTree)ast.GetChild(1)));
