@@ -469,7 +469,7 @@ namespace ExchangeSDK.Snippets.CSharp
                                 int bytesRead;
 
                                 // Variables pour la progression
-                                long lastReportedBytesDownloaded = 0;
+                                long lastProgressUpdateTime = 0;
                                 long lastStatusUpdateTime = 0;
                                 int lastReportedPercentage = -1;
 
@@ -491,7 +491,7 @@ namespace ExchangeSDK.Snippets.CSharp
                                     _downloadedBytes += bytesRead;
 
                                     // Mise à jour de la progression
-                                    if (watch.ElapsedMilliseconds - lastReportedBytesDownloaded > 100)
+                                    if (watch.ElapsedMilliseconds - lastProgressUpdateTime > 100)
                                     {
                                         if (_totalBytes > 0)
                                         {
@@ -503,7 +503,7 @@ namespace ExchangeSDK.Snippets.CSharp
                                         // Calcul de la vitesse
                                         _downloadSpeed = (int)(_downloadedBytes / Math.Max(1, watch.Elapsed.TotalSeconds));
 
-                                        lastReportedBytesDownloaded = watch.ElapsedMilliseconds;
+                                        lastProgressUpdateTime = watch.ElapsedMilliseconds;
                                     }
 
                                     // Journalisation périodique
