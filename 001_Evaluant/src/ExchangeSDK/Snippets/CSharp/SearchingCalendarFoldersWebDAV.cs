@@ -58,8 +58,8 @@ namespace ExchangeSDK.Snippets.CSharp
 			//parameters for datas
 			string[] paramString;
 
-			//extra
-			XmlNodeList[] SubjectNodeList = new XmlNodeList[10];
+			//node lists of the response: one per parameter, then the fixed properties
+			XmlNodeList[] paramNodeList = new XmlNodeList[10];
 			XmlNodeList dtstartNodeList;
 			XmlNodeList dtendNodeList;
 			XmlNodeList organizerNodeList;
@@ -242,7 +242,7 @@ namespace ExchangeSDK.Snippets.CSharp
 					try {
 						// Values are paired with items only by their position in each list. The
 						// nth element of every list is treated as belonging to item n.
-						SubjectNodeList[i] = xmlResponse.GetElementsByTagName(paramval[i]);
+						paramNodeList[i] = xmlResponse.GetElementsByTagName(paramval[i]);
 					} catch (Exception e) {
 						string mystr = "error getting " + paramString[i] + " error:" + e.Message;
 						System.Console.WriteLine(mystr);
@@ -257,14 +257,14 @@ namespace ExchangeSDK.Snippets.CSharp
 				XMLSettingOut.WriteStartElement("CALENDAR");
 				// The first parameter's element count is used as the appointment count, both for
 				// COUNT and for the loop below.
-				string countstr = Convert.ToString(SubjectNodeList[0].Count);
+				string countstr = Convert.ToString(paramNodeList[0].Count);
 				XMLSettingOut.WriteAttributeString("COUNT", countstr);
 
-				if (SubjectNodeList[0].Count > 0) {
+				if (paramNodeList[0].Count > 0) {
 					int indItem = 0;
 
-					System.Console.WriteLine("Calendar items: " + SubjectNodeList[0].Count);
-					logFile.WriteLine("Calendar items: " + SubjectNodeList[0].Count);
+					System.Console.WriteLine("Calendar items: " + paramNodeList[0].Count);
+					logFile.WriteLine("Calendar items: " + paramNodeList[0].Count);
 
 					string ContactElement = "";
 					string MainCategory = "";
@@ -366,7 +366,7 @@ namespace ExchangeSDK.Snippets.CSharp
 						}
 					}
 
-					while (indItem < SubjectNodeList[0].Count) {
+					while (indItem < paramNodeList[0].Count) {
 						bool bPrint = true;
 						if (extra != null && extra != "") {
 							try {
@@ -380,33 +380,33 @@ namespace ExchangeSDK.Snippets.CSharp
 								// be configured for the names to resolve.
 								myExp.EvaluateParameter += delegate(string name, ParameterArgs parameterArgs) {
 									if (name == "name") {
-										if (SubjectNodeList[0][indItem] != null) {
-											parameterArgs.Result = SubjectNodeList[0][indItem].InnerText;
+										if (paramNodeList[0][indItem] != null) {
+											parameterArgs.Result = paramNodeList[0][indItem].InnerText;
 										}
 									}
 									if (name == "description") {
-										if (SubjectNodeList[1][indItem] != null) {
-											parameterArgs.Result = SubjectNodeList[1][indItem].InnerText;
+										if (paramNodeList[1][indItem] != null) {
+											parameterArgs.Result = paramNodeList[1][indItem].InnerText;
 										}
 									}
 									if (name == "room_name") {
-										if (SubjectNodeList[2][indItem] != null) {
-											parameterArgs.Result = SubjectNodeList[2][indItem].InnerText;
+										if (paramNodeList[2][indItem] != null) {
+											parameterArgs.Result = paramNodeList[2][indItem].InnerText;
 										}
 									}
 									if (name == "Label") {
-										if (SubjectNodeList[3][indItem] != null) {
-											parameterArgs.Result = SubjectNodeList[3][indItem].InnerText;
+										if (paramNodeList[3][indItem] != null) {
+											parameterArgs.Result = paramNodeList[3][indItem].InnerText;
 										}
 									}
 									if (name == "Category") {
-										if (SubjectNodeList[4][indItem] != null) {
-											parameterArgs.Result = SubjectNodeList[4][indItem].InnerText;
+										if (paramNodeList[4][indItem] != null) {
+											parameterArgs.Result = paramNodeList[4][indItem].InnerText;
 										}
 									}
 									if (name == "Contact") {
-										if (SubjectNodeList[5][indItem] != null) {
-											parameterArgs.Result = SubjectNodeList[5][indItem].InnerText;
+										if (paramNodeList[5][indItem] != null) {
+											parameterArgs.Result = paramNodeList[5][indItem].InnerText;
 										}
 									}
 									// This resolves to the literal when the contact text contains
@@ -414,16 +414,16 @@ namespace ExchangeSDK.Snippets.CSharp
 									// the literal acts as a substring test.
 									if (name == "ContactElement") {
 										if (ContactElement != "") {
-											if (SubjectNodeList[5][indItem] != null) {
-												string val = SubjectNodeList[5][indItem].InnerText;
+											if (paramNodeList[5][indItem] != null) {
+												string val = paramNodeList[5][indItem].InnerText;
 												if (val != null && val != "") {
 													if (val.Contains(ContactElement)) {
 														parameterArgs.Result = ContactElement;
 													} else {
-														parameterArgs.Result = SubjectNodeList[5][indItem].InnerText;
+														parameterArgs.Result = paramNodeList[5][indItem].InnerText;
 													}
 												} else {
-													parameterArgs.Result = SubjectNodeList[5][indItem].InnerText;
+													parameterArgs.Result = paramNodeList[5][indItem].InnerText;
 												}
 											}
 										}
@@ -433,8 +433,8 @@ namespace ExchangeSDK.Snippets.CSharp
 									// with the literal tests containment.
 									if (name == "MainCategory") {
 										if (MainCategory != "") {
-											if (SubjectNodeList[4][indItem] != null) {
-												string val = SubjectNodeList[4][indItem].InnerText;
+											if (paramNodeList[4][indItem] != null) {
+												string val = paramNodeList[4][indItem].InnerText;
 												if (val != null && val != "") {
 													if (val.Contains(MainCategory)) {
 														parameterArgs.Result = MainCategory;
@@ -449,8 +449,8 @@ namespace ExchangeSDK.Snippets.CSharp
 									}
 									if (name == "SubCategory") {
 										if (SubCategory != "") {
-											if (SubjectNodeList[4][indItem] != null) {
-												string val = SubjectNodeList[4][indItem].InnerText;
+											if (paramNodeList[4][indItem] != null) {
+												string val = paramNodeList[4][indItem].InnerText;
 												if (val != null && val != "") {
 													if (val.Contains(SubCategory)) {
 														parameterArgs.Result = SubCategory;
@@ -487,9 +487,9 @@ namespace ExchangeSDK.Snippets.CSharp
 							// Every configured field is written, empty when the item has no
 							// element at that position, so each ITEM has the same children.
 							for (int i = 0; i < inumber; i++) {
-								if (SubjectNodeList[i][indItem] != null) {
-									XMLSettingOut.WriteElementString(paramString[i], SubjectNodeList[i][indItem].InnerText);
-									System.Console.WriteLine(paramString[i] + SubjectNodeList[i][indItem].InnerText);
+								if (paramNodeList[i][indItem] != null) {
+									XMLSettingOut.WriteElementString(paramString[i], paramNodeList[i][indItem].InnerText);
+									System.Console.WriteLine(paramString[i] + paramNodeList[i][indItem].InnerText);
 								} else {
 									XMLSettingOut.WriteElementString(paramString[i], "");
 								}
