@@ -278,16 +278,16 @@ namespace ExchangeSDK.Snippets.CSharp
 						//ContactElement
 						int pos = extra.IndexOf("[ContactElement]");
 						if (pos != -1) {
-							string str1 = extra.Substring(pos);
-							pos = str1.IndexOf('\'');
+							string rest = extra.Substring(pos);
+							pos = rest.IndexOf('\'');
 							if (pos != -1) {
-								str1 = str1.Substring(pos + 1);
-								pos = str1.IndexOf('\'');
+								rest = rest.Substring(pos + 1);
+								pos = rest.IndexOf('\'');
 								if (pos != -1) {
 									//verifier si y a pas un autre ContactElement
-									string str2 = str1.Substring(pos + 1);
-									int pos2 = str2.IndexOf("[ContactElement]");
-									if (pos2 != -1) {
+									string afterLiteral = rest.Substring(pos + 1);
+									int repeatPos = afterLiteral.IndexOf("[ContactElement]");
+									if (repeatPos != -1) {
 										string mystr;
 
 										mystr = "error in Expression: " + extra;
@@ -299,7 +299,7 @@ namespace ExchangeSDK.Snippets.CSharp
 										System.Console.WriteLine(mystr);
 										logFile.WriteLine(mystr);
 									} else {
-										ContactElement = str1.Substring(0, pos);
+										ContactElement = rest.Substring(0, pos);
 									}
 								}
 							}
@@ -308,16 +308,16 @@ namespace ExchangeSDK.Snippets.CSharp
 						//MainCategory
 						pos = extra.IndexOf("[MainCategory]");
 						if (pos != -1) {
-							string str1 = extra.Substring(pos);
-							pos = str1.IndexOf('\'');
+							string rest = extra.Substring(pos);
+							pos = rest.IndexOf('\'');
 							if (pos != -1) {
-								str1 = str1.Substring(pos + 1);
-								pos = str1.IndexOf('\'');
+								rest = rest.Substring(pos + 1);
+								pos = rest.IndexOf('\'');
 								if (pos != -1) {
 									//verifier si y a pas un autre MainCategory
-									string str2 = str1.Substring(pos + 1);
-									int pos2 = str2.IndexOf("[MainCategory]");
-									if (pos2 != -1) {
+									string afterLiteral = rest.Substring(pos + 1);
+									int repeatPos = afterLiteral.IndexOf("[MainCategory]");
+									if (repeatPos != -1) {
 										string mystr;
 
 										mystr = "error in Expression: " + extra;
@@ -329,7 +329,7 @@ namespace ExchangeSDK.Snippets.CSharp
 										System.Console.WriteLine(mystr);
 										logFile.WriteLine(mystr);
 									} else {
-										MainCategory = str1.Substring(0, pos);
+										MainCategory = rest.Substring(0, pos);
 									}
 								}
 							}
@@ -338,16 +338,16 @@ namespace ExchangeSDK.Snippets.CSharp
 						//SubCategory
 						pos = extra.IndexOf("[SubCategory]");
 						if (pos != -1) {
-							string str1 = extra.Substring(pos);
-							pos = str1.IndexOf('\'');
+							string rest = extra.Substring(pos);
+							pos = rest.IndexOf('\'');
 							if (pos != -1) {
-								str1 = str1.Substring(pos + 1);
-								pos = str1.IndexOf('\'');
+								rest = rest.Substring(pos + 1);
+								pos = rest.IndexOf('\'');
 								if (pos != -1) {
 									//verifier si y a pas un autre SubCategory
-									string str2 = str1.Substring(pos + 1);
-									int pos2 = str2.IndexOf("[SubCategory]");
-									if (pos2 != -1) {
+									string afterLiteral = rest.Substring(pos + 1);
+									int repeatPos = afterLiteral.IndexOf("[SubCategory]");
+									if (repeatPos != -1) {
 										string mystr;
 
 										mystr = "error in Expression: " + extra;
@@ -359,7 +359,7 @@ namespace ExchangeSDK.Snippets.CSharp
 										System.Console.WriteLine(mystr);
 										logFile.WriteLine(mystr);
 									} else {
-										SubCategory = str1.Substring(0, pos);
+										SubCategory = rest.Substring(0, pos);
 									}
 								}
 							}
@@ -499,14 +499,14 @@ namespace ExchangeSDK.Snippets.CSharp
 							// yyyy-MM-dd HH:mm:ss.
 							string str = dtstartNodeList[indItem].InnerText;
 							DateTime dtItem = Convert.ToDateTime(str);
-							DateTime dt2 = dtItem.ToLocalTime();
-							str = dt2.ToString("yyyy-MM-dd HH:mm:ss");
+							DateTime dtLocal = dtItem.ToLocalTime();
+							str = dtLocal.ToString("yyyy-MM-dd HH:mm:ss");
 							XMLSettingOut.WriteElementString("start_time", str);
 
 							str = dtendNodeList[indItem].InnerText;
 							dtItem = Convert.ToDateTime(str);
-							dt2 = dtItem.ToLocalTime();
-							str = dt2.ToString("yyyy-MM-dd HH:mm:ss");
+							dtLocal = dtItem.ToLocalTime();
+							str = dtLocal.ToString("yyyy-MM-dd HH:mm:ss");
 							XMLSettingOut.WriteElementString("end_time", str);
 
 							string organizer = "";
