@@ -7,8 +7,8 @@ namespace BraraZo
 {
     /// <summary>
     /// Petites fonctions appelées par les autres parties: dossiers, file des fichiers à
-    /// synchroniser, programmes lancés (téléchargements: MessageHandler.6.cs, transferts et
-    /// serveur websocket: MessageHandler.7.cs).
+    /// synchroniser, programmes lancés (téléchargements: MessageHandler.Downloads.cs, transferts et
+    /// serveur websocket: MessageHandler.Transfers.cs).
     /// </summary>
     public partial class MessageHandler : NativeWindow
     {
