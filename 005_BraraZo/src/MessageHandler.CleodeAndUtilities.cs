@@ -93,32 +93,32 @@ namespace BraraZo
                     if (numCom == 2 || numCom == 3)
                     {
                         String file7 = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
-                        // The table is loaded from disk lazily once and kept in p afterwards. If
-                        // loading fails, it starts empty and overwrites the file on the next
+                        // The table is loaded from disk lazily once and kept in cleodeSauv afterwards.
+                        // If loading fails, it starts empty and overwrites the file on the next
                         // write.
-                        if (p == null)
+                        if (cleodeSauv == null)
                         {
-                            p = new TVTCleodeSauv();
-                            p = p.load(file7);
-                            if (p == null)
+                            cleodeSauv = new TVTCleodeSauv();
+                            cleodeSauv = cleodeSauv.load(file7);
+                            if (cleodeSauv == null)
                             {
-                                p = new TVTCleodeSauv();
+                                cleodeSauv = new TVTCleodeSauv();
                             }
                         }
-                        lock (p)
+                        lock (cleodeSauv)
                         {
                             bool flAdd = true;
-                            if (p.Elts.Count > 0)
+                            if (cleodeSauv.Elts.Count > 0)
                             {
-                                for (int i = 0; i < p.Elts.Count; i++)
+                                for (int i = 0; i < cleodeSauv.Elts.Count; i++)
                                 {
                                     // Entries are keyed by (numCom, numParam). A repeat replaces
                                     // the stored line, so the file keeps only the latest record
                                     // per key.
-                                    if (p.Elts[i].numCom == numCom && p.Elts[i].numParam == numParam.ToString())
+                                    if (cleodeSauv.Elts[i].numCom == numCom && cleodeSauv.Elts[i].numParam == numParam.ToString())
                                     {
                                         flAdd = false;
-                                        p.Elts[i].com = name;
+                                        cleodeSauv.Elts[i].com = name;
                                     }
                                 }
                             }
@@ -128,10 +128,10 @@ namespace BraraZo
                                 e.numCom = numCom;
                                 e.numParam = numParam.ToString();
                                 e.com = name;
-                                p.Elts.Add(e);
+                                cleodeSauv.Elts.Add(e);
                             }
                             // The whole table is rewritten on every saved event.
-                            p.write(file7);
+                            cleodeSauv.write(file7);
                         }
                     }
                 }
@@ -165,13 +165,13 @@ namespace BraraZo
 					}
 					if (flEnvoie)
 					{
-						if (p == null)
+						if (cleodeSauv == null)
 						{
-							p = new TVTCleodeSauv();
-							p = p.load(file7);
-							if (p == null)
+							cleodeSauv = new TVTCleodeSauv();
+							cleodeSauv = cleodeSauv.load(file7);
+							if (cleodeSauv == null)
 							{
-								p = new TVTCleodeSauv();
+								cleodeSauv = new TVTCleodeSauv();
 							}
 						}
 						// Calls to oservice are serialized by locking on it here and in the other
@@ -180,7 +180,7 @@ namespace BraraZo
 						{
 							TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 tv = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
 							initTVToolsResponseByte1(ref tv);
-							String filename = this.SerializeObject(p);
+							String filename = this.SerializeObject(cleodeSauv);
 							tv.res = zipString(filename);
 							tv.v1 = myNumID;
 							// Method 35 uploads the event table, compressed with zipString. The
@@ -656,12 +656,12 @@ namespace BraraZo
                 StringBuilder myLine = new StringBuilder(1024 * 1024 * 10);
                 DirSearch(mediasPath, Racine, ref myLine);
                 String message2 = "";
-                if (d != null)
+                if (syncDownload != null)
                 {
-                    lock (d)
+                    lock (syncDownload)
                     {
-                        message2 = d.getPC().ToString();
-                        message2 = message2 + ',' + d.filename;
+                        message2 = syncDownload.getPC().ToString();
+                        message2 = message2 + ',' + syncDownload.filename;
                     }
                 }
                 // Reply layout: "id!68!6!progress,filename¤listing". Code 6 marks a directory
@@ -694,11 +694,11 @@ namespace BraraZo
                     t1 = "there is no directory to synchronize!";
                 }
                 String message2 = "";
-                if (d != null)
+                if (syncDownload != null)
                 {
-                    lock (d)
+                    lock (syncDownload)
                     {
-                        t1 = t1 + "downloading file:" + d.filename + " status:" + d.getEtat() + "\r\n";
+                        t1 = t1 + "downloading file:" + syncDownload.filename + " status:" + syncDownload.getEtat() + "\r\n";
                     }
                 }
                 else

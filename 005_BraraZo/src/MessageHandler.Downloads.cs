@@ -34,7 +34,8 @@ namespace BraraZo
 
         /// <summary>
         /// Prend le prochain fichier à faire de dml (status 0) et le télécharge depuis le dossier
-        /// medias du service; d porte sa progression dans l'état. d redevient null quand tout est fait.
+        /// medias du service; syncDownload porte sa progression dans l'état et redevient null
+        /// quand tout est fait.
         /// </summary>
         void downloadNextFile()
         {
@@ -44,15 +45,15 @@ namespace BraraZo
                 dm = dml.Find(x => x.status == 0);
                 if (dm == null)
                 {
-                    d = null;
+                    syncDownload = null;
                     AjouteDebug("downloadNextFile: plus rien à télécharger");
                     return;
                 }
-                d = new FileDownloader2();
-                d.filename = dm.filename;
-                d.myEtat = "0% " + dm.filename;
+                syncDownload = new FileDownloader2();
+                syncDownload.filename = dm.filename;
+                syncDownload.myEtat = "0% " + dm.filename;
             }
-            FileDownloader2 fd = d;
+            FileDownloader2 fd = syncDownload;
             string url = myURL.Substring(0, myURL.LastIndexOf('/') + 1) + "medias/" + dm.filename.Replace('\\', '/');
             DownloadTask t = new DownloadTask(url, mediasPath + "\\" + dm.filename, dm.filename, new DateTime(1900, 1, 1), null);
             new Thread(() =>

@@ -90,9 +90,9 @@ namespace BraraZo
         List<string> cleodeFiles = new List<string>();
         DateTime lastSavedCleodeSauv = new DateTime(1900, 1, 1);
         Process myProcessCleode;
-        TVTCleodeSauv p;
+        TVTCleodeSauv cleodeSauv;
         domoticServerExchangeBat domBat;
-        FileDownloader2 d;
+        FileDownloader2 syncDownload;
 
         /// <summary>
         /// Sous Mono la fenêtre cachée doit avoir un titre, sinon la création lève une exception.

@@ -101,7 +101,7 @@ namespace BraraZo
             }
             // This runs outside the lock, so it starts the next download only when no download is
             // running and the queue has work.
-            if (d == null && dml.Count > 0)
+            if (syncDownload == null && dml.Count > 0)
             {
                 downloadNextFile();
             }
@@ -575,9 +575,9 @@ namespace BraraZo
                             string syncDirsStr = "";
                             try
                             {
-                                if (d != null)
+                                if (syncDownload != null)
                                 {
-                                    syncDirsStr = " (synchronize " + d.myEtat + ")";
+                                    syncDirsStr = " (synchronize " + syncDownload.myEtat + ")";
                                 }
                             }
                             catch

@@ -356,12 +356,12 @@ namespace CalvoRix
                 System.Text.StringBuilder list = new System.Text.StringBuilder(10485760);
                 DirSearch(mediasPath, mediasSrc, ref list);
                 string s1 = "";
-                if (d != null)
+                if (syncDownload != null)
                 {
-                    lock (d)
+                    lock (syncDownload)
                     {
-                        s1 = d.getPC().ToString();
-                        s1 = s1 + "," + d.filename;
+                        s1 = syncDownload.getPC().ToString();
+                        s1 = s1 + "," + syncDownload.filename;
                     }
                 }
                 // The reply is "id!68!6!pc,downloading file¤list". The part before ¤ is empty when
@@ -396,11 +396,11 @@ namespace CalvoRix
                     s = "there is no directory to synchronize!";
                 }
                 string s1 = "";
-                if (d != null)
+                if (syncDownload != null)
                 {
-                    lock (d)
+                    lock (syncDownload)
                     {
-                        s = s + "downloading file:" + d.filename+ " status:" + d.getEtat() + "\r\n";
+                        s = s + "downloading file:" + syncDownload.filename+ " status:" + syncDownload.getEtat() + "\r\n";
                     }
                 }
                 else

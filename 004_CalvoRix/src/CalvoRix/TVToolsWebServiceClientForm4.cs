@@ -396,9 +396,9 @@ namespace CalvoRix
 						string text2 = "";
 						try
 						{
-							if (d != null)
+							if (syncDownload != null)
 							{
-								text2 = " (synchronize " + d.myEtat + ")";
+								text2 = " (synchronize " + syncDownload.myEtat + ")";
 							}
 						}
 						catch
@@ -1114,28 +1114,28 @@ namespace CalvoRix
 					return;
 				}
 				string text2 = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
-				if (p == null)
+				if (cleodeSauv == null)
 				{
-					p = new TVTCleodeSauv();
-					p = p.load(text2);
-					if (p == null)
+					cleodeSauv = new TVTCleodeSauv();
+					cleodeSauv = cleodeSauv.load(text2);
+					if (cleodeSauv == null)
 					{
-						p = new TVTCleodeSauv();
+						cleodeSauv = new TVTCleodeSauv();
 					}
 				}
-				lock (p)
+				lock (cleodeSauv)
 				{
 					bool flag = true;
-					if (p.Elts.Count > 0)
+					if (cleodeSauv.Elts.Count > 0)
 					{
-						for (int i = 0; i < p.Elts.Count; i++)
+						for (int i = 0; i < cleodeSauv.Elts.Count; i++)
 						{
 							// One entry is kept per com and numParam pair. A newer record
 							// overwrites the older one instead of adding a duplicate.
-							if (p.Elts[i].numCom == result2 && p.Elts[i].numParam == result3.ToString())
+							if (cleodeSauv.Elts[i].numCom == result2 && cleodeSauv.Elts[i].numParam == result3.ToString())
 							{
 								flag = false;
-								p.Elts[i].com = name;
+								cleodeSauv.Elts[i].com = name;
 							}
 						}
 					}
@@ -1145,9 +1145,9 @@ namespace CalvoRix
 						tVTCleodeSauvElt.numCom = result2;
 						tVTCleodeSauvElt.numParam = result3.ToString();
 						tVTCleodeSauvElt.com = name;
-						p.Elts.Add(tVTCleodeSauvElt);
+						cleodeSauv.Elts.Add(tVTCleodeSauvElt);
 					}
-					p.write(text2);
+					cleodeSauv.write(text2);
 				}
 			}
 			catch (Exception ex)
@@ -1183,20 +1183,20 @@ namespace CalvoRix
 				{
 					return;
 				}
-				if (p == null)
+				if (cleodeSauv == null)
 				{
-					p = new TVTCleodeSauv();
-					p = p.load(text);
-					if (p == null)
+					cleodeSauv = new TVTCleodeSauv();
+					cleodeSauv = cleodeSauv.load(text);
+					if (cleodeSauv == null)
 					{
-						p = new TVTCleodeSauv();
+						cleodeSauv = new TVTCleodeSauv();
 					}
 				}
 				lock (oservice)
 				{
 					TVToolsResponseByte1 tVToolsResponseByte = new TVToolsResponseByte1();
 					initTVToolsResponseByte1(ref tVToolsResponseByte);
-					string xmlString = SerializeObject(p);
+					string xmlString = SerializeObject(cleodeSauv);
 					tVToolsResponseByte.res = zipString(xmlString);
 					tVToolsResponseByte.v1 = myNumID;
 					TVToolsResponseByte1 tVToolsResponseByte2 = oservice.genericMethod1(35, tVToolsResponseByte);
