@@ -23,20 +23,20 @@ namespace BraraZo
             {
                 // The controller signals its reply by creating this file; the first time it
                 // exists, its content is returned.
-                String fileImg = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\answer.txt";
+                String answerFile = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\answer.txt";
                 // The delay is given in seconds and the loop polls every 100 ms, so 10 seconds
                 // gives 100 polls. An empty string is returned on timeout or on error, which
                 // callers cannot tell apart from an empty answer file.
                 delai *= 10;
                 for (int i = 0; i < delai; i++)
                 {
-                    if (File.Exists(fileImg))
+                    if (File.Exists(answerFile))
                     {
-                        StreamReader reader = new StreamReader(fileImg);
-                        String info1 = reader.ReadToEnd();
+                        StreamReader reader = new StreamReader(answerFile);
+                        String answer = reader.ReadToEnd();
                         reader.Close();
                         reader.Dispose();
-                        return info1;
+                        return answer;
                     }
                     Thread.Sleep(100);
                     // Pumps Windows messages while waiting, so this window keeps processing
@@ -92,14 +92,14 @@ namespace BraraZo
                     // Only command types 2 and 3 are kept in the persistent event table.
                     if (numCom == 2 || numCom == 3)
                     {
-                        String file7 = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
+                        String eventsFile = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
                         // The table is loaded from disk lazily once and kept in cleodeSauv afterwards.
                         // If loading fails, it starts empty and overwrites the file on the next
                         // write.
                         if (cleodeSauv == null)
                         {
                             cleodeSauv = new TVTCleodeSauv();
-                            cleodeSauv = cleodeSauv.load(file7);
+                            cleodeSauv = cleodeSauv.load(eventsFile);
                             if (cleodeSauv == null)
                             {
                                 cleodeSauv = new TVTCleodeSauv();
@@ -131,7 +131,7 @@ namespace BraraZo
                                 cleodeSauv.Elts.Add(e);
                             }
                             // The whole table is rewritten on every saved event.
-                            cleodeSauv.write(file7);
+                            cleodeSauv.write(eventsFile);
                         }
                     }
                 }
@@ -145,8 +145,8 @@ namespace BraraZo
 		{
             try
             {
-                String file7 = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
-                if (File.Exists(file7))
+                String eventsFile = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
+                if (File.Exists(eventsFile))
                 {
                     bool flEnvoie = false;
                     // 1900-01-01 acts as the "never sent" marker. Otherwise the table is uploaded
@@ -168,7 +168,7 @@ namespace BraraZo
 						if (cleodeSauv == null)
 						{
 							cleodeSauv = new TVTCleodeSauv();
-							cleodeSauv = cleodeSauv.load(file7);
+							cleodeSauv = cleodeSauv.load(eventsFile);
 							if (cleodeSauv == null)
 							{
 								cleodeSauv = new TVTCleodeSauv();
@@ -180,8 +180,8 @@ namespace BraraZo
 						{
 							TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 tv = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
 							initTVToolsResponseByte1(ref tv);
-							String filename = this.SerializeObject(cleodeSauv);
-							tv.res = zipString(filename);
+							String xml = this.SerializeObject(cleodeSauv);
+							tv.res = zipString(xml);
 							tv.v1 = myNumID;
 							// Method 35 uploads the event table, compressed with zipString. The
 							// timestamp below is updated even when the service returns an error,
@@ -244,8 +244,8 @@ namespace BraraZo
                 {
                     cleodeString = "";
                     cleodeFiles = new List<string>();
-                    String[] list2 = Directory.GetFiles(tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\files");
-                    foreach (String name in list2)
+                    String[] files = Directory.GetFiles(tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\files");
+                    foreach (String name in files)
                     {
                         cleodeFiles.Add(name);
                         cleodeTraiteFile(name);
@@ -669,9 +669,9 @@ namespace BraraZo
                 String s = myNumID.ToString() + '!' + 68.ToString() + '!' + 6.ToString() + '!' + message2 + '¤' + myLine.ToString();
                 // numServeur must be numeric; otherwise the reply is not sent and only the error
                 // is logged.
-                Int32 numSignal2 = Int32.Parse(numServeur);
+                Int32 idServeur = Int32.Parse(numServeur);
                 AjouteDebug("gereDownloadMedias message de retour:" + s);
-                oservice.sendCommand1(numSignal2, s, myNumID);
+                oservice.sendCommand1(idServeur, s, myNumID);
             }
             catch (Exception e)
             {
@@ -719,9 +719,9 @@ namespace BraraZo
                     }
                 }
                 String s = myNumID.ToString() + '!' + 68.ToString() + '!' + 8.ToString() + '!' + message2 + '¤' + t1;
-                Int32 numSignal2 = Int32.Parse(numServeur);
+                Int32 idServeur = Int32.Parse(numServeur);
                 AjouteDebug("gereDownloadMedias message de retour:" + s);
-                oservice.sendCommand1(numSignal2, s, myNumID);
+                oservice.sendCommand1(idServeur, s, myNumID);
             }
             catch (Exception e)
             {
@@ -838,11 +838,11 @@ namespace BraraZo
                 }
                 if (filesToUpload != "")
                 {
-                    GeneralParams param4 = new GeneralParams();
-                    param4.com = 1;
-                    param4.command1 = filesToUpload;
+                    GeneralParams projectorParams = new GeneralParams();
+                    projectorParams.com = 1;
+                    projectorParams.command1 = filesToUpload;
                     string filenameProj = tvtoolsPath + "\\prive\\temp\\TVTProjectorCommand.xml";
-                    param4.write(filenameProj);
+                    projectorParams.write(filenameProj);
                     // The list is handed over through an XML file plus message 1138 with code 32
                     // to the window that does the downloads.
                     PostMessage(myHwnd, 1138, (IntPtr)32, new System.IntPtr());
@@ -855,8 +855,8 @@ namespace BraraZo
                         message2 = message2 + ',' + Path.GetFileName(LocalFilePath);
                     }
                     String s = myNumID.ToString() + '!' + 68.ToString() + '!' + 4.ToString() + '!' + message2 + '¤' + filesAlreadyDone;
-                    Int32 numSignal2 = Int32.Parse(numServeur);
-                    oservice.sendCommand1(numSignal2, s, myNumID);
+                    Int32 idServeur = Int32.Parse(numServeur);
+                    oservice.sendCommand1(idServeur, s, myNumID);
                 }
             }
             catch (Exception e)
@@ -903,20 +903,20 @@ namespace BraraZo
                         // send command
                         TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 reponse1 = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                         // envoie tokens pour verif
-                        string filenameProj2 = "TVTProjectorTokens.xml";
+                        string tokensFile = "TVTProjectorTokens.xml";
                         // Pending tokens are uploaded (method 28) before rights are fetched, and
                         // deleted only after success.
-                        if (File.Exists(filenameProj2))
+                        if (File.Exists(tokensFile))
                         {
-                            Tokens p2 = new Tokens();
-                            p2 = p2.load(filenameProj2);
-                            if (p2 != null)
+                            Tokens tokens = new Tokens();
+                            tokens = tokens.load(tokensFile);
+                            if (tokens != null)
                             {
                                 AjouteDebug("case 11 tokens are present");
                                 reponse1 = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                                 initTVToolsResponseByte1(ref reponse1);
-                                String filename = this.SerializeObject(p2);
-                                reponse1.res = zipString(filename);
+                                String xml = this.SerializeObject(tokens);
+                                reponse1.res = zipString(xml);
                                 reponse1.v1 = myNumID;
                                 TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 result2 = oservice.genericMethod1(28, reponse1);
                                 if (result2.error != null)
@@ -928,7 +928,7 @@ namespace BraraZo
                                     AjouteDebug("tokens sent to server");
                                     try
                                     {
-                                        File.Delete(filenameProj2);
+                                        File.Delete(tokensFile);
                                     }
                                     catch { }
                                 }
@@ -1014,12 +1014,12 @@ namespace BraraZo
         }
 
         // generic deserializer
-        public object DeserializeObjectString(string filename, object pObject)
+        public object DeserializeObjectString(string xml, object pObject)
         {
             try
             {
                 XmlSerializer DeserializeSignal = new XmlSerializer(pObject.GetType());
-                MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(filename));
+                MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(xml));
                 return DeserializeSignal.Deserialize(memoryStream);
             }
             catch (Exception e)

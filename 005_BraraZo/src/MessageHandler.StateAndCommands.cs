@@ -369,8 +369,8 @@ namespace BraraZo
                     gereSurveillanceLogBookingDT = gereSurveillanceLogBookingDT.Subtract(ts);
                 }
                 DateTime dtn = DateTime.Now;
-                TimeSpan masd = dtn.Subtract(gereSurveillanceLogBookingDT);
-                if (masd.TotalMinutes >= 15)
+                TimeSpan sinceLastLog = dtn.Subtract(gereSurveillanceLogBookingDT);
+                if (sinceLastLog.TotalMinutes >= 15)
                 {
                     gereSurveillanceLogBookingDT = dtn;
                     lock (oservice)
@@ -433,20 +433,20 @@ namespace BraraZo
         }
 
         /// <summary>
-        /// Forces bit numByte of val to match bit, whatever it held before. Example: val=5,
-        /// numByte=1, bit=true gives 7, and val=7, numByte=1, bit=false gives 5. numByte must be in
+        /// Forces bit numBit of val to match bit, whatever it held before. Example: val=5,
+        /// numBit=1, bit=true gives 7, and val=7, numBit=1, bit=false gives 5. numBit must be in
         /// 0-30 so the shift stays inside a positive int.
         /// </summary>
-        public int setValueFromBit(int val,int numByte, bool bit)
+        public int setValueFromBit(int val,int numBit, bool bit)
         {
-            int mka = 1 << numByte;
-            if ((val & mka) != 0)
+            int mask = 1 << numBit;
+            if ((val & mask) != 0)
             {
-                val = val - (mka);
+                val = val - (mask);
             }
             if (bit == true)
             {
-                val = val + (mka);
+                val = val + (mask);
             }
             return val;
         }
@@ -609,17 +609,17 @@ namespace BraraZo
                                 sendRece.s1 = sMessageSended;
                                 sendRece.v2 = 0;
                                 sendRece.v3 = myCompanyID;
-                                fourreTout s123 = null;
+                                fourreTout fourreToutSent = null;
                                 gereJobsIxbeLio();
                                 if (blf != null && blf.Count > 0)
                                 {
-                                    if (s123 == null)
-                                        s123 = new fourreTout();
-                                    s123.blf = blf;
+                                    if (fourreToutSent == null)
+                                        fourreToutSent = new fourreTout();
+                                    fourreToutSent.blf = blf;
                                 }
-                                if (s123 != null)
+                                if (fourreToutSent != null)
                                 {
-                                    string ser = SerializeObject(s123);
+                                    string ser = SerializeObject(fourreToutSent);
                                     sendRece.res = zipString(ser);
                                 }
                                 //send ipx
@@ -683,17 +683,17 @@ namespace BraraZo
                                         string dezipstr = unzipString(f.res);
                                         if (dezipstr != null)
                                         {
-                                            fourreTout s123e = new fourreTout();
-                                            s123e = (fourreTout)DeserializeObjectString(dezipstr, s123e);
-                                            if (s123e == null)
+                                            fourreTout fourreToutReceived = new fourreTout();
+                                            fourreToutReceived = (fourreTout)DeserializeObjectString(dezipstr, fourreToutReceived);
+                                            if (fourreToutReceived == null)
                                             {
                                                 AjouteDebug("sendstate3 cannot unzip res");
                                             }
                                             else
                                             {
-                                                if (s123e.blf != null && s123e.blf.Count > 0)
+                                                if (fourreToutReceived.blf != null && fourreToutReceived.blf.Count > 0)
                                                 {
-                                                    gereBlf(s123e.blf);
+                                                    gereBlf(fourreToutReceived.blf);
                                                 }
                                             }
                                         }

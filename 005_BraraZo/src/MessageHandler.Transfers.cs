@@ -237,7 +237,7 @@ namespace BraraZo
         void downloadFile3()
         {
             finDownloadDemande = false;
-            webApiDownload = new myWebApiDownload(new NewWebApiWrapper(webApiURL, webApiToken), myHwnd, debugFileName1);
+            webApiDownload = new myWebApiDownload(new NewWebApiWrapper(webApiURL, webApiToken), myHwnd, downloadLogFileName);
             new Thread(() =>
             {
                 bool ok = webApiDownload.DownloadFile(RemoteFileName, LocalFilePath);

@@ -68,7 +68,7 @@ namespace BraraZo
 						{
 							// Names already in blf are skipped, so blf holds one entry per media
 							// name.
-							ixbeLioFile b = blf.Find(cus => cus.name == gp.command1);
+							ixbeLioFile b = blf.Find(x => x.name == gp.command1);
 							if (b == null)
 							{
 								AjouteDebug("gereJobsIxbeLio add file " + gp.command1);
@@ -128,7 +128,7 @@ namespace BraraZo
 
 		static string debugFileName = "TVToolsWSClient1.txt";
 
-		static string debugFileName1 = "downloaded.txt";
+		static string downloadLogFileName = "downloaded.txt";
 		public static string certifHash = "";
 		public static bool mustValidateCertif = false;
 		public static string certificateError = "";
