@@ -870,8 +870,7 @@ namespace BraraZo
 
         private void timer4_Tick(object sender)
         {
-            IntPtr windowPtr = this.myHwnd;
-            PostMessage(windowPtr, 1138, (IntPtr)9, (IntPtr)0);
+            PostMessage(myHwnd, 1138, (IntPtr)9, (IntPtr)0);
         }
 
         /// <summary>
@@ -1018,7 +1017,7 @@ namespace BraraZo
                         if (sendCommAck == true && verNum == 1)
                         {
                             AjouteDebug("Command from EVWS:" + mystr);
-                            SendMessageWithData(10 + 23, mystr);
+                            SendMessageWithData(33, mystr);
                         }
                     }
                 }
@@ -1027,8 +1026,7 @@ namespace BraraZo
 
         private void traiteCommandeMedia(GeneralParams gpp, string numServer)
         {
-            int myByte = gpp.com;
-            switch (myByte)
+            switch (gpp.com)
             {
                 case 1:
                 case 10:
@@ -1140,8 +1138,7 @@ namespace BraraZo
                     try
                     {
                         StreamWriter sw = new StreamWriter(braralinPath + "\\prive\\mustStartCleodeFromTVToolsWSClient.txt", false, Encoding.UTF8);
-                        string s11 = gpp.var1.ToString();
-                        sw.Write(s11);
+                        sw.Write(gpp.var1.ToString());
                         sw.Close();
                         sw.Dispose();
                         // The websocket and the helper are stopped before restarting, so the new

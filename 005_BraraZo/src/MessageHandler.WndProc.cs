@@ -569,7 +569,7 @@ namespace BraraZo
 												// it.
 												myEtat1 = gp.command1;
 
-												int k1 = (int)myEtat1.IndexOf('!');
+												int k1 = myEtat1.IndexOf('!');
 												if ((k1 == -1) || (k1 == 0))
 												{
 													break;
@@ -703,8 +703,7 @@ namespace BraraZo
 				try
 				{
 					//Get the COPYDATASTRUCT struct from lParam
-					COPYDATASTRUCT cds = new COPYDATASTRUCT();
-					cds = (COPYDATASTRUCT)Marshal.PtrToStructure(
+					COPYDATASTRUCT cds = (COPYDATASTRUCT)Marshal.PtrToStructure(
 										msg.LParam, typeof(COPYDATASTRUCT));
 
 					if (cds.cbData > 0)
@@ -714,8 +713,7 @@ namespace BraraZo
 						byte[] data = new byte[cds.cbData];
 						Marshal.Copy(cds.lpData, data, 0, cds.cbData);
 
-						System.Text.Encoding enc;
-						enc = System.Text.Encoding.Unicode;
+						System.Text.Encoding enc = System.Text.Encoding.Unicode;
 						com = (int)cds.dwData;
 						string fileName = new string(enc.GetChars(data));
 						AjouteDebug("com=" + com.ToString() + " fileName=" + fileName);
