@@ -27,10 +27,10 @@ namespace BraraZo
 
 
                 //  To decrypt, we can use any domain-specific routine....
-                bool bLittleEndian = true;
+                bool usePrivateKey = true;
 
                 //  Decrypt the string....
-                returnString = rsaDecryptor.DecryptStringENC(source, bLittleEndian);
+                returnString = rsaDecryptor.DecryptStringENC(source, usePrivateKey);
             }
             catch (Exception e)
             {

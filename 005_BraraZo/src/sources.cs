@@ -27,10 +27,10 @@ namespace TVTScheduler.sources
         {
             if (!string.IsNullOrEmpty(argument))
             {
-                string[] a = argument.Split(';');
-                if (a.Length > 0) IPXUrl = a[0];
-                if (a.Length > 1) int.TryParse(a[1], out IPXPort);
-                if (a.Length > 2) IPXApiKey = a[2];
+                string[] parts = argument.Split(';');
+                if (parts.Length > 0) IPXUrl = parts[0];
+                if (parts.Length > 1) int.TryParse(parts[1], out IPXPort);
+                if (parts.Length > 2) IPXApiKey = parts[2];
             }
             if (IPXUrl == null) IPXUrl = "";
             if (IPXApiKey == null) IPXApiKey = "";
