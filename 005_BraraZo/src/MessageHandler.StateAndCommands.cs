@@ -458,12 +458,12 @@ namespace BraraZo
             Dictionary<int, IPX800cs.IO.InputState> currentStateInput = null;
 
 
-            IIPX800v4 ipx800vBis;
+            IIPX800v4 ipx800;
             try
             {
-                ipx800vBis = IPX800cs.IPX800Factory.GetIPX800v4Instance(ip.IPXUrl, ip.IPXPort, IPX800cs.IPX800Protocol.IPX800v4API_HTTPS, "", ip.IPXApiKey);
-                currentStateOutput = ipx800vBis.GetOutputs();
-                currentStateInput = ipx800vBis.GetInputs();
+                ipx800 = IPX800cs.IPX800Factory.GetIPX800v4Instance(ip.IPXUrl, ip.IPXPort, IPX800cs.IPX800Protocol.IPX800v4API_HTTPS, "", ip.IPXApiKey);
+                currentStateOutput = ipx800.GetOutputs();
+                currentStateInput = ipx800.GetInputs();
                 nsi.ipxId = ip.id;
                 nsi.ipxBatId = ip.batimentId;
                 foreach (int key in currentStateOutput.Keys)
@@ -604,7 +604,7 @@ namespace BraraZo
                             {
                                 //send a part of the blf file list
                                 TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 sendRece = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
-                                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 f = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
+                                TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 reply = new TVToolsWSClient.TVToolsWS.TVToolsResponseByte1();
                                 sendRece.v1 = myNumID;
                                 sendRece.s1 = sMessageSended;
                                 sendRece.v2 = 0;
@@ -669,18 +669,18 @@ namespace BraraZo
                                     }
                                 }
 
-                                f = oservice.sendState3(sendRece);
+                                reply = oservice.sendState3(sendRece);
                                 if (ipxerString != "")
                                 {
                                     //sauve l'état
                                     ipx800OldString = ipxerString;
                                 }
                                 
-                                if (f != null)
+                                if (reply != null)
                                 {
-                                    if(f.res != null)
+                                    if(reply.res != null)
                                     {
-                                        string dezipstr = unzipString(f.res);
+                                        string dezipstr = unzipString(reply.res);
                                         if (dezipstr != null)
                                         {
                                             fourreTout fourreToutReceived = new fourreTout();
@@ -700,7 +700,7 @@ namespace BraraZo
                                     }
                                     else
                                         AjouteDebug("sendState3 dest.res is null");
-                                    s = f.s1;
+                                    s = reply.s1;
                                 }
                                 else
                                 {
