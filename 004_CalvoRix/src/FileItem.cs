@@ -1,10 +1,10 @@
 /// <summary>
-/// A file shown by ItemPanel: its title (tq), its file name (tr, which names the panel) and the
-/// style of its progress bar (ts).
+/// A file shown by ItemPanel: its title, its file name (which names the panel) and the style of
+/// its progress bar.
 /// </summary>
 public sealed class FileItem
 {
-    public string tq;
-    public string tr;
-    public System.Windows.Forms.ProgressBarStyle ts;
+    public string Title;
+    public string FileName;
+    public System.Windows.Forms.ProgressBarStyle ProgressStyle;
 }

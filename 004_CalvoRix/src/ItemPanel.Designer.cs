@@ -11,10 +11,10 @@ public sealed class ItemPanel : global::System.Windows.Forms.UserControl {
     }
     public ItemPanel(FileItem item) : this() {
         this.Model = item;
-        this.TitleLabel.Text = item.tq;
-        this.Name = "Progress_" + item.tr.Replace(".", string.Empty);
+        this.TitleLabel.Text = item.Title;
+        this.Name = "Progress_" + item.FileName.Replace(".", string.Empty);
         this.DetailLabel.Text = string.Empty;
-        this.Progress.Style = item.ts;
+        this.Progress.Style = item.ProgressStyle;
         this.Progress.Visible = false;
     }
     protected override void Dispose(bool disposing) {
