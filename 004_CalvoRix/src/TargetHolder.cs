@@ -12,7 +12,7 @@ internal sealed class TargetHolder : DefaultAccessorBase {
         target = value;
     }
 
-    public override int GetValue() {
+    public override int Kind() {
         return 14;
     }
 
@@ -20,7 +20,7 @@ internal sealed class TargetHolder : DefaultAccessorBase {
         // awi is copied before the kind check, so it stays changed even when the exception is
         // thrown.
         awi(other.awi());
-        int kind = other.GetValue();
+        int kind = other.Kind();
         if (kind == 14) {
             SetTarget(((TargetHolder)other).GetTarget());
         } else {
