@@ -7,7 +7,6 @@ internal sealed class SecureCharBuffer : IRowReader, System.IDisposable
     public SecureCharBuffer()
     {
     }
-    [System.Runtime.CompilerServices.SpecialName]
     public int GetLength()
     {
         return storage.Length;

@@ -33,7 +33,6 @@ internal sealed class SettingEntry : EntryBase
     {
         isEnabled = value;
     }
-    [System.Runtime.CompilerServices.SpecialName]
     public override byte EntryKind()
     {
         return 1;

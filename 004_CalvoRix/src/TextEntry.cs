@@ -15,7 +15,6 @@ internal sealed class TextEntry : EntryBase
     {
         text = value;
     }
-    [System.Runtime.CompilerServices.SpecialName]
     public override byte EntryKind()
     {
         return 0;
