@@ -19,8 +19,7 @@ public sealed class CryptoHelper {
         global::System.Security.Cryptography.ICryptoTransform transform = tripleDes.CreateEncryptor();
         byte[] resultBytes = transform.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
         tripleDes.Clear();
-        string result = global::System.Convert.ToBase64String(resultBytes, 0, resultBytes.Length);
-        return result;
+        return global::System.Convert.ToBase64String(resultBytes, 0, resultBytes.Length);
     }
     public static string Decrypt(string text, bool useHashing) {
         byte[] inputBytes = global::System.Convert.FromBase64String(text);
@@ -39,7 +38,6 @@ public sealed class CryptoHelper {
         global::System.Security.Cryptography.ICryptoTransform transform = tripleDes.CreateDecryptor();
         byte[] resultBytes = transform.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
         tripleDes.Clear();
-        string result = global::System.Text.Encoding.UTF8.GetString(resultBytes);
-        return result;
+        return global::System.Text.Encoding.UTF8.GetString(resultBytes);
     }
 }

@@ -115,14 +115,11 @@ public sealed class GeneralParams
     {
         try
         {
-            MemoryStream ms = null;
-            XmlTextWriter xtw = null;
-            string s = null;
-            ms = new MemoryStream();
+            MemoryStream ms = new MemoryStream();
             StreamWriter writer;
             XmlSerializer serializer = new XmlSerializer(item.GetType());
             // The writer emits UTF-8 and Indented formatting puts each field on its own line.
-            xtw = new XmlTextWriter(ms, Encoding.UTF8);
+            XmlTextWriter xtw = new XmlTextWriter(ms, Encoding.UTF8);
             xtw.Formatting = System.Xml.Formatting.Indented;
             serializer.Serialize(xtw, item);
             // BaseStream is the same MemoryStream passed in, so this reassignment changes nothing;
@@ -130,7 +127,7 @@ public sealed class GeneralParams
             ms = (MemoryStream)xtw.BaseStream;
             // Decoding through a string and writing with CreateText (UTF-8 without BOM) can keep a
             // leading BOM from the XmlTextWriter as a character in the file.
-            s = BytesToString(ms.ToArray());
+            string s = BytesToString(ms.ToArray());
             // CreateText overwrites an existing file; the writer is closed even if Write throws.
             using (writer = File.CreateText(path))
             {

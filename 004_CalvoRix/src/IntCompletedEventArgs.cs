@@ -10,7 +10,6 @@ public sealed class IntCompletedEventArgs : System.ComponentModel.AsyncCompleted
     public int Result()
     {
         RaiseExceptionIfNecessary();
-        int result = (int)results[0];
-        return result;
+        return (int)results[0];
     }
 }

@@ -9,20 +9,15 @@ internal sealed class ResourceStrings
     }
     internal static System.Resources.ResourceManager GetResourceManager()
     {
-        bool isMissing = resourceManager == null;
-        System.Resources.ResourceManager created;
-        if (isMissing)
+        if (resourceManager == null)
         {
-            created = new System.Resources.ResourceManager(ResourceLookup.GetString(-1375912955), typeof(ResourceStrings).Assembly);
-            resourceManager = created;
+            resourceManager = new System.Resources.ResourceManager(ResourceLookup.GetString(-1375912955), typeof(ResourceStrings).Assembly);
         }
-        System.Resources.ResourceManager result = resourceManager;
-        return result;
+        return resourceManager;
     }
     internal static System.Globalization.CultureInfo GetCulture()
     {
-        System.Globalization.CultureInfo result = culture;
-        return result;
+        return culture;
     }
     internal static void SetCulture(System.Globalization.CultureInfo value)
     {

@@ -10,7 +10,6 @@ public sealed class StringResultCompletedEventArgs : System.ComponentModel.Async
     public string Result()
     {
         RaiseExceptionIfNecessary();
-        string result = (string)results[0];
-        return result;
+        return (string)results[0];
     }
 }

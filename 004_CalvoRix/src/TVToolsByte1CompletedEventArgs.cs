@@ -10,7 +10,6 @@ public sealed class TVToolsByte1CompletedEventArgs : System.ComponentModel.Async
     public TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 Result()
     {
         RaiseExceptionIfNecessary();
-        TVToolsWSClient.TVToolsWS.TVToolsResponseByte1 result = (TVToolsWSClient.TVToolsWS.TVToolsResponseByte1)results[0];
-        return result;
+        return (TVToolsWSClient.TVToolsWS.TVToolsResponseByte1)results[0];
     }
 }

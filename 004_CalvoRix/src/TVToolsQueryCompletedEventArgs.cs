@@ -10,7 +10,6 @@ public sealed class TVToolsQueryCompletedEventArgs : System.ComponentModel.Async
     public TVToolsWSClient.TVToolsWS.TVToolsResponse Result()
     {
         RaiseExceptionIfNecessary();
-        TVToolsWSClient.TVToolsWS.TVToolsResponse result = (TVToolsWSClient.TVToolsWS.TVToolsResponse)results[0];
-        return result;
+        return (TVToolsWSClient.TVToolsWS.TVToolsResponse)results[0];
     }
 }

@@ -10,7 +10,6 @@ public sealed class TextCompletedEventArgs : System.ComponentModel.AsyncComplete
     public string Result()
     {
         RaiseExceptionIfNecessary();
-        string result = (string)results[0];
-        return result;
+        return (string)results[0];
     }
 }
