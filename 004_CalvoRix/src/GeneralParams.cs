@@ -151,14 +151,14 @@ public sealed class GeneralParams
         GeneralParams sP;
         try
         {
-            // Any read or parse failure makes this method return null, so callers must check for
-            // null before use.
+            // Any read failure makes this method return null, so callers must check for null
+            // before use.
             using (reader = new StreamReader(path))
             {
                 configContent = reader.ReadToEnd();
             }
-            // FromXml logs its own errors and then returns a default object instead of throwing,
-            // so this method returns null only on read failures.
+            // loadFromString logs its own errors and then returns a default object instead of
+            // throwing, so this method returns null only on read failures.
             sP = loadFromString(configContent);
         }
         catch (Exception ex)
