@@ -790,7 +790,7 @@ namespace CalvoRix
         }
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == (int)COMAIN)
+            if (m.Msg == COMAIN)
             {
                 Int32 val = (Int32)m.WParam;
                 switch (val)
@@ -1064,7 +1064,7 @@ namespace CalvoRix
 
                 }
             }
-            else if (m.Msg == (int)WM_COPYDATA)
+            else if (m.Msg == WM_COPYDATA)
             {
                 // Handles WM_COPYDATA from the host. dwData packs a wait time and a command: the
                 // low byte is the command and the rest is seconds. For example, dwData 15363 =
@@ -1781,13 +1781,13 @@ namespace CalvoRix
             // output stream to save to file
             // input stream ino internet
 
-            HttpWebRequest Req = (HttpWebRequest)(object)WebRequest.Create(strRemoteAddress);
+            HttpWebRequest Req = (HttpWebRequest)WebRequest.Create(strRemoteAddress);
             // Sends the configured client certificate, and the process-wide validation callback
             // checks the server. The target is opened with CreateNew, so an existing local file
             // makes this throw.
             Req.ClientCertificates.Add(X509Certificate.CreateFromCertFile(myCertif));
             // open output and input stream, closed even when a read or write fails
-            using (HttpWebResponse res = (HttpWebResponse)(object) Req.GetResponse())
+            using (HttpWebResponse res = (HttpWebResponse)Req.GetResponse())
             using (FileStream out1 = new FileStream(strLocalFile, FileMode.CreateNew))
             using (Stream in1 = res.GetResponseStream())
             {

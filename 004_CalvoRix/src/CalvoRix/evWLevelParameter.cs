@@ -14,17 +14,17 @@ namespace CalvoRix
         /// <summary>Upload time 4.</summary>
         public string uploadTime4 = string.Empty;
         /// <summary>Upload every so many minutes.</summary>
-        public int uploadEvery = (int)0;
+        public int uploadEvery = 0;
         /// <summary>Start of the periodic uploads.</summary>
         public string uploadEveryFrom = string.Empty;
         /// <summary>End of the periodic uploads.</summary>
         public string uploadEveryTo = string.Empty;
         /// <summary>If true, uploads are forbidden.</summary>
-        public bool uploadForbid = (bool)false;
+        public bool uploadForbid = false;
         /// <summary>Number of days.</summary>
-        public int daysNumber = (int)0;
+        public int daysNumber = 0;
         /// <summary>If true, an upload cycle is not broken.</summary>
-        public bool doNotBreakCycle = (bool)false;
+        public bool doNotBreakCycle = false;
         /// <summary>Default constructor.</summary>
         public evWLevelParameter() { }
     }

@@ -7,7 +7,7 @@ namespace CalvoRix
     public sealed class evWSynchoDirectory
     {
         /// <summary>A PC ID.</summary>
-        public int pcID = (int)0;
+        public int pcID = 0;
         /// <summary>A local directory.</summary>
         public string dir = string.Empty;
         /// <summary>Default constructor.</summary>
@@ -18,7 +18,7 @@ namespace CalvoRix
     public sealed class everyWhereFTPParameters
     {
         /// <summary>If true, activate FTP feature.</summary>
-        public bool ActivateFTP = (bool)false;
+        public bool ActivateFTP = false;
         /// <summary>FTP server host name.</summary>
         public string ServerName = string.Empty;
         /// <summary>FTP root directory.</summary>
@@ -28,13 +28,13 @@ namespace CalvoRix
         /// <summary>FTP password.</summary>
         public string userPassword = string.Empty;
         /// <summary>If true, FTP PASV mode.</summary>
-        public bool PASVMode = (bool)true;
+        public bool PASVMode = true;
         /// <summary>Speed limit for FTP.</summary>
-        public int speedLimit = (int)0;
+        public int speedLimit = 0;
         /// <summary>Proxy name.</summary>
         public string proxyName = string.Empty;
         /// <summary>If true, use ChilKat.</summary>
-        public bool VarU = (bool)false;
+        public bool VarU = false;
         /// <summary>ChilKat identifier.</summary>
         public string ExtraSettingZero = string.Empty;
         /// <summary>ChilKat licence.</summary>
@@ -48,13 +48,13 @@ namespace CalvoRix
         /// <summary>Frequency 2. </summary>
         public int FlagTwo = 0;
         /// <summary>If true, activate HTTP / HTTPS transfer.</summary>
-        public bool ActivateHTTP = (bool)false;
+        public bool ActivateHTTP = false;
         /// <summary>If true, use ChilKat analyzer with http.</summary>
-        public bool chilkatMode = (bool)false;
+        public bool chilkatMode = false;
         /// <summary>If true, validate HTTPS certificate.</summary>
-        public bool httpsValidation = (bool)false;
+        public bool httpsValidation = false;
         /// <summary>If true, everywhereFTP is activated.</summary>
-        public bool activated = (bool)false;
+        public bool activated = false;
         /// <summary>Unique identifier GUID.</summary>
         public string changeDate = string.Empty;
         /// <summary>HTTP certificate.</summary>
@@ -105,8 +105,8 @@ namespace CalvoRix
         public bool MatchesDefault(int i)
         {
             // Throws ArgumentOutOfRangeException when i is outside 0..Count-1; callers must pass a
-            // valid index. The cast is redundant since the list is already typed.
-            evWLevelParameter e = (evWLevelParameter)evWLevelParameters[i];
+            // valid index.
+            evWLevelParameter e = evWLevelParameters[i];
             // Ten fields are compared one by one and the first mismatch returns false, so a level
             // is a duplicate only when every schedule field equals the default. Any field added to
             // evWLevelParameter must be added here and in CopyDefaultSchedule, or such levels
