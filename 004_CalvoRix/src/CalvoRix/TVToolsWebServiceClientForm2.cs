@@ -416,7 +416,7 @@ namespace CalvoRix
             this.MinimumSize = new System.Drawing.Size(352, 100);
             this.Name = "TVToolsWebServiceClientForm2";
             this.Text = "TVtoolsWebServiceClient Uploader";
-            this.Load += new System.EventHandler(this.TVToolsWebServiceClientForm1_Load);
+            this.Load += new System.EventHandler(this.TVToolsWebServiceClientForm2_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -571,7 +571,7 @@ namespace CalvoRix
             }
         }//LoadSettings
 
-        private void TVToolsWebServiceClientForm1_Load(object sender, System.EventArgs e)
+        private void TVToolsWebServiceClientForm2_Load(object sender, System.EventArgs e)
         {
         }
         private void workerConnectToService_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
