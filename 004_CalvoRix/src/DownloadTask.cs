@@ -22,9 +22,9 @@ public sealed class DownloadTask
     {
     }
 
-    public DownloadTask(string host, string path, string name, DateTime timestamp, GeneralParams session)
+    public DownloadTask(string url, string path, string name, DateTime timestamp, GeneralParams session)
     {
-        Host = host;
+        Url = url;
         Path = path;
         Name = name;
         Timestamp = timestamp;
@@ -35,7 +35,7 @@ public sealed class DownloadTask
         }
     }
 
-    public string Host { get; set; }
+    public string Url { get; set; }
 
     public string Path { get; set; }
 

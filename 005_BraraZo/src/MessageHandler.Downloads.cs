@@ -79,9 +79,9 @@ namespace BraraZo
             t.IsActive = true;
             try
             {
-                AjouteDebug("téléchargement de " + t.Host + " vers " + t.Path);
+                AjouteDebug("téléchargement de " + t.Url + " vers " + t.Path);
                 creeTousDirectory(t.Path);
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(t.Host);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(t.Url);
                 try
                 {
                     req.Proxy = t.ResolveProxy();
@@ -139,7 +139,7 @@ namespace BraraZo
             {
                 t.Errors++;
                 t.Comment = e.Message;
-                AjouteDebug("téléchargement de " + t.Host + " error:" + e.Message);
+                AjouteDebug("téléchargement de " + t.Url + " error:" + e.Message);
                 try
                 {
                     File.Delete(temp);
