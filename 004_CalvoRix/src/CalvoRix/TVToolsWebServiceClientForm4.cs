@@ -363,7 +363,7 @@ namespace CalvoRix
 		private bool sendStateEtTraiteCommande()
 		{
 			bool result = false;
-			bool flag = false;
+			bool generateError = false;
 			if (connected == 1)
 			{
 				gereSurveillanceBooking();
@@ -392,124 +392,124 @@ namespace CalvoRix
 								oservice.sendState2(myNumID + i + 1, myEtatMulti[i], 0, myCompanyID);
 							}
 						}
-						string text = myEtat;
-						string text2 = "";
+						string sMessageSended = myEtat;
+						string syncDirsStr = "";
 						try
 						{
 							if (syncDownload != null)
 							{
-								text2 = " (synchronize " + syncDownload.myEtat + ")";
+								syncDirsStr = " (synchronize " + syncDownload.myEtat + ")";
 							}
 						}
 						catch
 						{
 						}
-						if (myEtat2 != "" || text2 != "")
+						if (myEtat2 != "" || syncDirsStr != "")
 						{
 							// myEtat is a "¤"-separated record. The text between the 8th and the
 							// 9th separator is replaced by myEtat2 plus the synchronize suffix.
 							// Both separators stay in place: the prefix keeps up to and including
 							// the 8th, and the suffix starts at the 9th. If either separator is
 							// missing, the state is sent unchanged.
-							int num4 = IndexOfNth(myEtat, "¤", 0, 8);
-							int num5 = IndexOfNth(myEtat, "¤", 0, 9);
-							if (num4 != -1 && num5 != -1)
+							int pos2pp = IndexOfNth(myEtat, "¤", 0, 8);
+							int pos3pp = IndexOfNth(myEtat, "¤", 0, 9);
+							if (pos2pp != -1 && pos3pp != -1)
 							{
-								text = myEtat.Substring(0, num4 + 1) + myEtat2 + text2 + myEtat.Substring(num5);
+								sMessageSended = myEtat.Substring(0, pos2pp + 1) + myEtat2 + syncDirsStr + myEtat.Substring(pos3pp);
 							}
 						}
-						string text3 = "";
+						string command = "";
 						if (numVersionWS == 0)
 						{
-							AjouteDebug("sendState2: " + text);
-							text3 = oservice.sendState2(myNumID, text, 0, myCompanyID);
+							AjouteDebug("sendState2: " + sMessageSended);
+							command = oservice.sendState2(myNumID, sMessageSended, 0, myCompanyID);
 						}
 						else
 						{
 							TVToolsResponseByte1 tVToolsResponseByte = new TVToolsResponseByte1();
-							TVToolsResponseByte1 tVToolsResponseByte2 = new TVToolsResponseByte1();
+							TVToolsResponseByte1 reply = new TVToolsResponseByte1();
 							tVToolsResponseByte.v1 = myNumID;
-							tVToolsResponseByte.s1 = text;
+							tVToolsResponseByte.s1 = sMessageSended;
 							tVToolsResponseByte.v2 = 0;
 							tVToolsResponseByte.v3 = myCompanyID;
 							if (listeMasterDBs.Count > 0)
 							{
 								tVToolsResponseByte.s5 = putListeMasterDBsIds();
 							}
-							fourreTout fourreTout = null;
+							fourreTout fourreToutSent = null;
 							gereJobsBusLux();
 							if (blf != null && blf.Count > 0)
 							{
-								if (fourreTout == null)
+								if (fourreToutSent == null)
 								{
-									fourreTout = new fourreTout();
+									fourreToutSent = new fourreTout();
 								}
-								fourreTout.blf = blf;
+								fourreToutSent.blf = blf;
 							}
-							if (fourreTout != null)
+							if (fourreToutSent != null)
 							{
-								string xmlString = SerializeObject(fourreTout);
+								string xmlString = SerializeObject(fourreToutSent);
 								tVToolsResponseByte.res = zipString(xmlString);
 							}
-							tVToolsResponseByte2 = oservice.sendState3(tVToolsResponseByte);
-							if (tVToolsResponseByte2 != null)
+							reply = oservice.sendState3(tVToolsResponseByte);
+							if (reply != null)
 							{
-								if (tVToolsResponseByte2.res != null)
+								if (reply.res != null)
 								{
-									string text4 = unzipString(tVToolsResponseByte2.res);
-									if (text4 != null)
+									string dezipstr = unzipString(reply.res);
+									if (dezipstr != null)
 									{
-										fourreTout fourreTout2 = new fourreTout();
-										fourreTout2 = (fourreTout)DeserializeObjectString(text4, fourreTout2);
-										if (fourreTout2 == null)
+										fourreTout fourreToutReceived = new fourreTout();
+										fourreToutReceived = (fourreTout)DeserializeObjectString(dezipstr, fourreToutReceived);
+										if (fourreToutReceived == null)
 										{
 											AjouteDebug("sendstate3 cannot unzip res");
 										}
 										else
 										{
-											if (fourreTout2.blf != null && fourreTout2.blf.Count > 0)
+											if (fourreToutReceived.blf != null && fourreToutReceived.blf.Count > 0)
 											{
-												gereBlf(fourreTout2.blf);
+												gereBlf(fourreToutReceived.blf);
 											}
 										}
 									}
 								}
-								text3 = tVToolsResponseByte2.s1;
-								if (tVToolsResponseByte2.s5 != null && tVToolsResponseByte2.s5 != "")
+								command = reply.s1;
+								if (reply.s5 != null && reply.s5 != "")
 								{
 									try
 									{
 										// s5 has the form "dbId,value;dbId,value". A value that is
 										// missing or not numeric is written as 0, and an id that
 										// is not positive skips that entry.
-										List<string> list2 = tVToolsResponseByte2.s5.Split(';').ToList();
-										if (list2 != null && list2.Count > 0)
+										List<string> entries = reply.s5.Split(';').ToList();
+										if (entries != null && entries.Count > 0)
 										{
-											for (int j = 0; j < list2.Count; j++)
+											for (int j = 0; j < entries.Count; j++)
 											{
-												List<string> list3 = list2[j].Split(',').ToList();
-												if (list3 != null && list3.Count > 0)
+												List<string> fields = entries[j].Split(',').ToList();
+												if (fields != null && fields.Count > 0)
 												{
-													int num6 = 0;
-													int num7 = 0;
+													int dbId = 0;
+													int dbValue = 0;
 													try
 													{
-														num6 = int.Parse(list3[0]);
+														dbId = int.Parse(fields[0]);
 													}
 													catch
 													{
 													}
 													try
 													{
-														num7 = int.Parse(list3[1]);
+														dbValue = int.Parse(fields[1]);
 													}
 													catch
 													{
 													}
-													if (num6 > 0)
+													if (dbId > 0)
 													{
-														StreamWriter streamWriter = new StreamWriter(tvtoolsPath + "\\prive\\temp\\DatabaseId_" + num6 + ".txt", append: false, Encoding.ASCII);
-														streamWriter.Write(num7.ToString());
+														StreamWriter streamWriter = new StreamWriter(tvtoolsPath + "\\prive\\temp\\DatabaseId_" + dbId + ".txt", append: false, Encoding.ASCII);
+														streamWriter.Write(dbValue.ToString());
 														streamWriter.Close();
 														streamWriter.Dispose();
 													}
@@ -524,26 +524,26 @@ namespace CalvoRix
 								}
 							}
 						}
-						if (text3 != null && text3 != "")
+						if (command != null && command != "")
 						{
-							bool flag2 = true;
+							bool gereCommand = true;
 							// A pullmode command is executed only when it differs from the
 							// previous reply. An identical repeat is ignored. Because an empty
 							// reply clears oldCommand, the same pullmode string is executed again
 							// once a different or empty reply has come in between.
-							if (text3.StartsWith("1!98000000!200¤"))
+							if (command.StartsWith("1!98000000!200¤"))
 							{
 								AjouteDebug("reçoit commande de pullmode!");
-								if (oldCommand == text3)
+								if (oldCommand == command)
 								{
 									AjouteDebug("ne fait pas pullmode!");
-									flag2 = false;
+									gereCommand = false;
 								}
 							}
-							if (flag2)
+							if (gereCommand)
 							{
-								traiteCommandeVenantDeEveryWhere(text3);
-								oldCommand = text3;
+								traiteCommandeVenantDeEveryWhere(command);
+								oldCommand = command;
 							}
 						}
 						else
@@ -559,7 +559,7 @@ namespace CalvoRix
 					}
 					catch (Exception ex2)
 					{
-						flag = true;
+						generateError = true;
 						AjouteDebug("Error in sendStateEtTraiteCommande:" + ex2.Message);
 						writeState(2, "Error in sendStateEtTraiteCommande:" + ex2.Message);
 					}
@@ -569,7 +569,7 @@ namespace CalvoRix
 			{
 				result = true;
 			}
-			if (flag)
+			if (generateError)
 			{
 				sendStateNbError++;
 				// The state is counted as failed only when an exception is thrown. From the third
