@@ -723,68 +723,68 @@ namespace CalvoRix
 			{
 				return;
 			}
-			string text = sr;
-			// A command is expected as "num2!text3!code¤payload". The first field must be numeric,
+			string mystr = sr;
+			// A command is expected as "verNum!gac_id!type¤payload". The first field must be numeric,
 			// otherwise int.Parse throws inside the caller's try, and that counts as a send error.
-			// Only num2 == 1 forwards the text after the first "!" through SendMessageWithData.
-			int num = text.IndexOf('!');
-			if (num == -1 || num == 0)
+			// Only verNum == 1 forwards the text after the first "!" through SendMessageWithData.
+			int posSeparateur = mystr.IndexOf('!');
+			if (posSeparateur == -1 || posSeparateur == 0)
 			{
 				return;
 			}
-			string s = text.Substring(0, num);
-			text = text.Substring(num + 1);
-			int num2 = int.Parse(s);
-			bool flag = true;
-			string text2 = text;
-			num = text2.IndexOf('!');
-			if (num != -1 && num != 0)
+			string versionNumString = mystr.Substring(0, posSeparateur);
+			mystr = mystr.Substring(posSeparateur + 1);
+			int verNum = int.Parse(versionNumString);
+			bool sendCommAck = true;
+			string rest = mystr;
+			posSeparateur = rest.IndexOf('!');
+			if (posSeparateur != -1 && posSeparateur != 0)
 			{
-				string text3 = text2.Substring(0, num);
-				text2 = text2.Substring(num + 1);
-				num = text2.IndexOf('¤');
-				if (num != -1 && num != 0)
+				string gac_id = rest.Substring(0, posSeparateur);
+				rest = rest.Substring(posSeparateur + 1);
+				posSeparateur = rest.IndexOf('¤');
+				if (posSeparateur != -1 && posSeparateur != 0)
 				{
-					string text4 = text2.Substring(0, num);
-					text2 = text2.Substring(num + 1);
-					int result = 0;
+					string typeString = rest.Substring(0, posSeparateur);
+					rest = rest.Substring(posSeparateur + 1);
+					int type = 0;
 					try
 					{
-						result = int.Parse(text4);
+						type = int.Parse(typeString);
 					}
 					catch
 					{
 					}
-					if (result != 201)
+					if (type != 201)
 					{
-						afficheMessage("received command:" + result);
+						afficheMessage("received command:" + type);
 					}
 					// For code 68, the payload is base64 text in UTF-8 that holds GeneralParams.
-					// num2 is zeroed and flag is cleared so that the raw command is not also
-					// forwarded below. text3 is passed on as the server identifier.
-					if (result == 68)
+					// verNum is zeroed and sendCommAck is cleared so that the raw command is not also
+					// forwarded below. gac_id is passed on as the server identifier.
+					if (type == 68)
 					{
-						num2 = 0;
-						byte[] bytes2 = Convert.FromBase64String(text2);
-						text2 = Encoding.UTF8.GetString(bytes2);
+						verNum = 0;
+						byte[] base64string = Convert.FromBase64String(rest);
+						rest = Encoding.UTF8.GetString(base64string);
 						GeneralParams generalParams = new GeneralParams();
-						generalParams = generalParams.loadFromString(text2);
+						generalParams = generalParams.loadFromString(rest);
 						if (generalParams == null)
 						{
 							AjouteDebug("gpp null!");
 							return;
 						}
-						generalParams.command10 = text3;
-						flag = false;
-						traiteCommandeMedia(generalParams, text3);
+						generalParams.command10 = gac_id;
+						sendCommAck = false;
+						traiteCommandeMedia(generalParams, gac_id);
 					}
 				}
 			}
-			if (flag && num2 == 1)
+			if (sendCommAck && verNum == 1)
 			{
-				AjouteDebug("Command from EVWS:" + text);
-				windLabel.Text = "Command from EVWS:" + text;
-				SendMessageWithData(33, text);
+				AjouteDebug("Command from EVWS:" + mystr);
+				windLabel.Text = "Command from EVWS:" + mystr;
+				SendMessageWithData(33, mystr);
 			}
 		}
 
