@@ -1081,43 +1081,43 @@ namespace CalvoRix
 				{
 					return;
 				}
-				int result = 0;
+				int batId = 0;
 				try
 				{
-					result = int.Parse(list[0]);
+					batId = int.Parse(list[0]);
 				}
 				catch
 				{
 				}
 				CultureInfo cultureInfo = new CultureInfo("fr-FR");
 				DateTime time = DateTime.ParseExact(list[1], "dd/MM/yyyy HH:mm:ss", cultureInfo);
-				int result2 = 0;
+				int numCom = 0;
 				try
 				{
-					result2 = int.Parse(list[2]);
+					numCom = int.Parse(list[2]);
 				}
 				catch
 				{
 				}
-				int result3 = 0;
+				int numParam = 0;
 				try
 				{
-					result3 = int.Parse(list[3]);
+					numParam = int.Parse(list[3]);
 				}
 				catch
 				{
 				}
-				string text = list[4];
-				AjouteDebug("sauveCleodeFile batID=" + result + " date=" + time.ToString("yyyy-MM-dd HH:mm:ss", cultureInfo) + " com=" + result2 + " numParam=" + result3 + " string=" + text);
-				if (result2 != 2 && result2 != 3)
+				string lastCommand = list[4];
+				AjouteDebug("sauveCleodeFile batID=" + batId + " date=" + time.ToString("yyyy-MM-dd HH:mm:ss", cultureInfo) + " com=" + numCom + " numParam=" + numParam + " string=" + lastCommand);
+				if (numCom != 2 && numCom != 3)
 				{
 					return;
 				}
-				string text2 = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
+				string eventsFile = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
 				if (cleodeSauv == null)
 				{
 					cleodeSauv = new TVTCleodeSauv();
-					cleodeSauv = cleodeSauv.load(text2);
+					cleodeSauv = cleodeSauv.load(eventsFile);
 					if (cleodeSauv == null)
 					{
 						cleodeSauv = new TVTCleodeSauv();
@@ -1125,29 +1125,29 @@ namespace CalvoRix
 				}
 				lock (cleodeSauv)
 				{
-					bool flag = true;
+					bool flAdd = true;
 					if (cleodeSauv.Elts.Count > 0)
 					{
 						for (int i = 0; i < cleodeSauv.Elts.Count; i++)
 						{
 							// One entry is kept per com and numParam pair. A newer record
 							// overwrites the older one instead of adding a duplicate.
-							if (cleodeSauv.Elts[i].numCom == result2 && cleodeSauv.Elts[i].numParam == result3.ToString())
+							if (cleodeSauv.Elts[i].numCom == numCom && cleodeSauv.Elts[i].numParam == numParam.ToString())
 							{
-								flag = false;
+								flAdd = false;
 								cleodeSauv.Elts[i].com = name;
 							}
 						}
 					}
-					if (flag)
+					if (flAdd)
 					{
 						TVTCleodeSauvElt tVTCleodeSauvElt = new TVTCleodeSauvElt();
-						tVTCleodeSauvElt.numCom = result2;
-						tVTCleodeSauvElt.numParam = result3.ToString();
+						tVTCleodeSauvElt.numCom = numCom;
+						tVTCleodeSauvElt.numParam = numParam.ToString();
 						tVTCleodeSauvElt.com = name;
 						cleodeSauv.Elts.Add(tVTCleodeSauvElt);
 					}
-					cleodeSauv.write(text2);
+					cleodeSauv.write(eventsFile);
 				}
 			}
 			catch (Exception ex)
