@@ -369,9 +369,9 @@ namespace CalvoRix
                 string str = myNumID.ToString() + "!68!6!" + s1 + "¤" + list.ToString();
                 // numServeur must be an integer. A bad value throws and the listing is dropped
                 // with only a debug line.
-                int cpnum = int.Parse(numServeur);
+                int idServeur = int.Parse(numServeur);
                 AjouteDebug("gereDownloadMedias message de retour:" + str);
-                oservice.sendCommand1(cpnum, str, myNumID);
+                oservice.sendCommand1(idServeur, str, myNumID);
             }
             catch (System.Exception excp)
             {
@@ -423,9 +423,9 @@ namespace CalvoRix
                 }
                 // s1 is always empty here, so the message is "id!68!8!¤report text".
                 string str = myNumID.ToString() + "!68!8!" + s1 + "¤" + s;
-                int cpnum = int.Parse(numServeur);
+                int idServeur = int.Parse(numServeur);
                 AjouteDebug("gereDownloadMedias message de retour:" + str);
-                oservice.sendCommand1(cpnum, str, myNumID);
+                oservice.sendCommand1(idServeur, str, myNumID);
             }
             catch (System.Exception excp)
             {
@@ -442,7 +442,7 @@ namespace CalvoRix
         {
             if (source == null || source == "") return;
             string cmd = "";
-            string cmd1 = "";
+            string filesAlreadyDone = "";
             try
             {
                 int a, b;
@@ -480,7 +480,7 @@ namespace CalvoRix
                             name1 = name1.Substring(0, b);
                         }
                     }
-                    bool fl1 = true;
+                    bool fltodo = true;
                     string med = mediasPath + "\\videos\\" + name1;
                     // A path that leaves the videos folder is skipped with no reply entry. If it
                     // was the last item the loop still ends, because fl is already false.
@@ -490,7 +490,7 @@ namespace CalvoRix
                         continue;
                     }
                     // A file that exists and either has no time given or has exactly the given
-                    // time counts as up to date. Its number is added to cmd1 for the reply and it
+                    // time counts as up to date. Its number is added to filesAlreadyDone for the reply and it
                     // is not downloaded.
                     if (System.IO.File.Exists(med))
                     {
@@ -500,26 +500,26 @@ namespace CalvoRix
                             string toCompare1 = fi.LastWriteTime.ToString("dd/MM/yyyy HH:mm:ss", culture);
                             if (toCompare1 == lwtime)
                             {
-                                fl1 = false;
-                                if (cmd1 == "")
-                                    cmd1 = cpnum;
+                                fltodo = false;
+                                if (filesAlreadyDone == "")
+                                    filesAlreadyDone = cpnum;
                                 else
-                                    cmd1 = cmd1 + "," + cpnum;
+                                    filesAlreadyDone = filesAlreadyDone + "," + cpnum;
                             }
                         }
                         else
                         {
-                            fl1 = false;
-                            if (cmd1 == "")
-                                cmd1 = cpnum;
+                            fltodo = false;
+                            if (filesAlreadyDone == "")
+                                filesAlreadyDone = cpnum;
                             else
-                                cmd1 = cmd1 + "," + cpnum;
+                                filesAlreadyDone = filesAlreadyDone + "," + cpnum;
                         }
                     }
                     // Files to fetch are joined into one command, which is capped at about 63 KiB
                     // (64512 chars). Items found once the limit is reached are neither fetched nor
                     // acknowledged.
-                    if (fl1 == true && cmd.Length < (1024 * 63))
+                    if (fltodo == true && cmd.Length < (1024 * 63))
                     {
                         if (cmd == "") cmd = "videos\\" + name1;
                         else
@@ -546,9 +546,9 @@ namespace CalvoRix
                 }
                 // The reply is "id!68!4!pc,current file¤up-to-date numbers". The part before ¤ is
                 // empty when no transfer is active.
-                string str = myNumID.ToString() + "!68!4!" + cmd2 + "¤" + cmd1;
-                int cpnum1 = int.Parse(numServeur);
-                oservice.sendCommand1(cpnum1, str, myNumID);
+                string str = myNumID.ToString() + "!68!4!" + cmd2 + "¤" + filesAlreadyDone;
+                int idServeur = int.Parse(numServeur);
+                oservice.sendCommand1(idServeur, str, myNumID);
             }
             catch (System.Exception excp)
             {
