@@ -249,16 +249,16 @@ namespace CalvoRix
 				return;
 			}
 			StreamReader streamReader = new StreamReader(path);
-			string text = streamReader.ReadToEnd();
+			string bookingFilename = streamReader.ReadToEnd();
 			streamReader.Close();
 			streamReader.Dispose();
-			AjouteDebug("!!!! bookingFilename=" + text);
-			path = tvtoolsPath + "\\misc\\booking\\" + text;
+			AjouteDebug("!!!! bookingFilename=" + bookingFilename);
+			path = tvtoolsPath + "\\misc\\booking\\" + bookingFilename;
 			AjouteDebug("!!!! must look at " + path);
 			if (File.Exists(path))
 			{
 				AjouteDebug("!!!! file exist");
-				bool flag = false;
+				bool toSend = false;
 				FileInfo fileInfo = new FileInfo(path);
 				// The booking file is uploaded when its name changes or its last write time
 				// changes. Otherwise the same unchanged file would be resent on every poll.
@@ -266,14 +266,14 @@ namespace CalvoRix
 				{
 					gereSurveillanceBookingFilename = path;
 					gereSurveillanceBookingDT = fileInfo.LastWriteTime;
-					flag = true;
+					toSend = true;
 				}
 				else if (fileInfo.LastWriteTime != gereSurveillanceBookingDT)
 				{
 					gereSurveillanceBookingDT = fileInfo.LastWriteTime;
-					flag = true;
+					toSend = true;
 				}
-				if (flag)
+				if (toSend)
 				{
 					AjouteDebug("!!!! must upload file!");
 					lock (oservice)
@@ -288,9 +288,9 @@ namespace CalvoRix
 							streamReader2.Dispose();
 							tVToolsResponseByte.res = zipString(xmlString);
 							tVToolsResponseByte.v1 = myNumID;
-							tVToolsResponseByte.s1 = text;
-							TVToolsResponseByte1 tVToolsResponseByte2 = oservice.genericMethod1(32, tVToolsResponseByte);
-							if (tVToolsResponseByte2.error != null)
+							tVToolsResponseByte.s1 = bookingFilename;
+							TVToolsResponseByte1 reply = oservice.genericMethod1(32, tVToolsResponseByte);
+							if (reply.error != null)
 							{
 								AjouteDebug("!!!! upload failed!");
 							}
@@ -316,8 +316,8 @@ namespace CalvoRix
 				gereSurveillanceLogBookingDT = gereSurveillanceLogBookingDT.Subtract(timeSpan);
 			}
 			DateTime now = DateTime.Now;
-			TimeSpan timeSpan2 = now.Subtract(gereSurveillanceLogBookingDT);
-			if (!(timeSpan2.TotalMinutes >= 15.0))
+			TimeSpan sinceLastLog = now.Subtract(gereSurveillanceLogBookingDT);
+			if (!(sinceLastLog.TotalMinutes >= 15.0))
 			{
 				return;
 			}
@@ -337,8 +337,8 @@ namespace CalvoRix
 						streamReader3.Dispose();
 						tVToolsResponseByte3.res = zipString(xmlString2);
 						tVToolsResponseByte3.v1 = myNumID;
-						TVToolsResponseByte1 tVToolsResponseByte4 = oservice.genericMethod1(33, tVToolsResponseByte3);
-						if (tVToolsResponseByte4.error != null)
+						TVToolsResponseByte1 reply = oservice.genericMethod1(33, tVToolsResponseByte3);
+						if (reply.error != null)
 						{
 							AjouteDebug("!!!! upload log failed!");
 						}
@@ -978,13 +978,13 @@ namespace CalvoRix
 					// The booking configuration is fetched only when the start marker file exists.
 					// On a service error the previous config.xml is left untouched and the booking
 					// is not started.
-					TVToolsResponseByte1 tVToolsResponseByte2 = oservice.genericMethod1(31, tVToolsResponseByte);
-					if (tVToolsResponseByte2.error != null)
+					TVToolsResponseByte1 reply = oservice.genericMethod1(31, tVToolsResponseByte);
+					if (reply.error != null)
 					{
-						AjouteDebug("!!!! cacheExchange error=" + tVToolsResponseByte2.error);
+						AjouteDebug("!!!! cacheExchange error=" + reply.error);
 						return;
 					}
-					string data = unzipString(tVToolsResponseByte2.res);
+					string data = unzipString(reply.res);
 					StreamWriter streamWriter = new StreamWriter(tvtoolsPath + "\\prive\\dotnet\\TVTBooking\\config.xml", append: false, Encoding.UTF8);
 					streamWriter.Write(data);
 					streamWriter.Close();
@@ -1160,33 +1160,33 @@ namespace CalvoRix
 		{
 			try
 			{
-				string text = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
-				if (!File.Exists(text))
+				string eventsFile = tvtoolsPath + "\\prive\\dotnet\\TVToolsWSClient\\Cleode\\Events.xml";
+				if (!File.Exists(eventsFile))
 				{
 					return;
 				}
-				bool flag = false;
+				bool flEnvoie = false;
 				// The upload happens at most once per 60 seconds. 1900-01-01 means never sent,
 				// which allows an immediate upload.
 				if (lastSavedCleodeSauv != new DateTime(1900, 1, 1))
 				{
 					if (DateTime.Now.Subtract(lastSavedCleodeSauv).TotalSeconds > 60.0)
 					{
-						flag = true;
+						flEnvoie = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					flEnvoie = true;
 				}
-				if (!flag)
+				if (!flEnvoie)
 				{
 					return;
 				}
 				if (cleodeSauv == null)
 				{
 					cleodeSauv = new TVTCleodeSauv();
-					cleodeSauv = cleodeSauv.load(text);
+					cleodeSauv = cleodeSauv.load(eventsFile);
 					if (cleodeSauv == null)
 					{
 						cleodeSauv = new TVTCleodeSauv();
@@ -1199,10 +1199,10 @@ namespace CalvoRix
 					string xmlString = SerializeObject(cleodeSauv);
 					tVToolsResponseByte.res = zipString(xmlString);
 					tVToolsResponseByte.v1 = myNumID;
-					TVToolsResponseByte1 tVToolsResponseByte2 = oservice.genericMethod1(35, tVToolsResponseByte);
-					if (tVToolsResponseByte2.error != null)
+					TVToolsResponseByte1 reply = oservice.genericMethod1(35, tVToolsResponseByte);
+					if (reply.error != null)
 					{
-						AjouteDebug("envoieCleodeFile service error:" + tVToolsResponseByte2.error);
+						AjouteDebug("envoieCleodeFile service error:" + reply.error);
 					}
 				}
 				// The timestamp is updated even when the service reports an error, so a failure
