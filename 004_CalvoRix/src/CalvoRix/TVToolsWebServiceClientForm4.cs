@@ -27,46 +27,46 @@ namespace CalvoRix
 				if (res != "")
 				{
 					string path = tvtoolsPath + "\\prive\\LastModifiedFontFace.txt";
-					bool flag = true;
+					bool mustDownload = true;
 					if (File.Exists(path))
 					{
 						StreamReader streamReader = new StreamReader(path);
-						string text = streamReader.ReadToEnd();
+						string storedDate = streamReader.ReadToEnd();
 						streamReader.Close();
 						streamReader.Dispose();
-						AjouteDebug("gereLastModifiedFontFace compare with " + text);
-						if (text == res)
+						AjouteDebug("gereLastModifiedFontFace compare with " + storedDate);
+						if (storedDate == res)
 						{
-							flag = false;
+							mustDownload = false;
 							AjouteDebug("gereLastModifiedFontFace same date");
 						}
 					}
-					if (flag)
+					if (mustDownload)
 					{
 						AjouteDebug("gereLastModifiedFontFace get fontface.xml");
 						TVToolsResponseByte1 tVToolsResponseByte = new TVToolsResponseByte1();
 						initTVToolsResponseByte1(ref tVToolsResponseByte);
 						tVToolsResponseByte.v1 = myNumID;
-						TVToolsResponseByte1 tVToolsResponseByte2 = oservice.genericMethod1(40, tVToolsResponseByte);
-						if (tVToolsResponseByte2.error != null)
+						TVToolsResponseByte1 reply = oservice.genericMethod1(40, tVToolsResponseByte);
+						if (reply.error != null)
 						{
-							AjouteDebug("!!!! gereLastModifiedFontFace error=" + tVToolsResponseByte2.error);
+							AjouteDebug("!!!! gereLastModifiedFontFace error=" + reply.error);
 							return;
 						}
 						AjouteDebug("gereLastModifiedFontFace fontface.xml received");
-						string data = unzipString(tVToolsResponseByte2.res);
-						string text2 = mediasPath + "\\misc\\webaccessFontFiles\\fontface.xml";
-						creeTousDirectory(text2);
-						StreamWriter streamWriter = new StreamWriter(text2, append: false, Encoding.UTF8);
+						string data = unzipString(reply.res);
+						string fontFacePath = mediasPath + "\\misc\\webaccessFontFiles\\fontface.xml";
+						creeTousDirectory(fontFacePath);
+						StreamWriter streamWriter = new StreamWriter(fontFacePath, append: false, Encoding.UTF8);
 						streamWriter.Write(data);
 						streamWriter.Close();
 						streamWriter.Dispose();
 						// The date marker is written only after fontface.xml has been saved, so a
 						// failed download or write is retried on the next call.
-						StreamWriter streamWriter2 = new StreamWriter(path, append: false, Encoding.UTF8);
-						streamWriter2.Write(res);
-						streamWriter2.Close();
-						streamWriter2.Dispose();
+						StreamWriter dateWriter = new StreamWriter(path, append: false, Encoding.UTF8);
+						dateWriter.Write(res);
+						dateWriter.Close();
+						dateWriter.Dispose();
 						AjouteDebug("gereLastModifiedFontFace procedure done");
 					}
 				}
@@ -128,8 +128,8 @@ namespace CalvoRix
 			// Each recursive step searches again just past the previous hit and decrements nth.
 			// For example, with nth = 3 the method finds the 1st hit, then the 2nd, and returns
 			// the index of the 3rd; with fewer hits it returns -1.
-			int num = input.IndexOf(value, startIndex);
-			return (num == -1) ? (-1) : IndexOfNth(input, value, num + 1, --nth);
+			int pos = input.IndexOf(value, startIndex);
+			return (pos == -1) ? (-1) : IndexOfNth(input, value, pos + 1, --nth);
 		}
 
 		public void updateBlfINfo(busLuxFile b)
@@ -138,22 +138,22 @@ namespace CalvoRix
 			// the method does nothing.
 			if (blf != null && blf.Count != 0)
 			{
-				int num = 0;
+				int i = 0;
 				while (true)
 				{
-					if (num < blf.Count)
+					if (i < blf.Count)
 					{
-						if (blf[num].name == b.name)
+						if (blf[i].name == b.name)
 						{
 							break;
 						}
-						num++;
+						i++;
 						continue;
 					}
 					return;
 				}
 				AjouteDebug("updateBlfINfo updated");
-				blf[num].dt = b.dt;
+				blf[i].dt = b.dt;
 			}
 		}
 
