@@ -796,26 +796,26 @@ namespace CalvoRix
 			case 10:
 			case 11:
 			{
-				string text = mediasPath + "\\videos\\" + gpp.command2;
-				string command = gpp.command3;
+				string filename = mediasPath + "\\videos\\" + gpp.command2;
+				string dateString = gpp.command3;
 				DateTime dateTime = DateTime.Now;
 				try
 				{
-					dateTime = convertiDate(command);
+					dateTime = convertiDate(dateString);
 				}
 				catch (Exception ex)
 				{
 					AjouteDebug("DateTime.ParseExact error:" + ex.Message);
 				}
-				AjouteDebug("Play File Command: url:" + gpp.command1 + " filename:" + text + " date:" + command + " dt:" + dateTime);
+				AjouteDebug("Play File Command: url:" + gpp.command1 + " filename:" + filename + " date:" + dateString + " dt:" + dateTime);
 				try
 				{
-					if (isFileExist(text))
+					if (isFileExist(filename))
 					{
-						FileInfo fileInfo = new FileInfo(text);
+						FileInfo fileInfo = new FileInfo(filename);
 						// The date check is only logged. The command is forwarded whether or not
 						// the local file matches.
-						if (fileInfo.LastWriteTime.ToShortDateString() + " " + fileInfo.LastWriteTime.ToLongTimeString() == command)
+						if (fileInfo.LastWriteTime.ToShortDateString() + " " + fileInfo.LastWriteTime.ToLongTimeString() == dateString)
 						{
 							AjouteDebug("same date file is OK");
 						}
