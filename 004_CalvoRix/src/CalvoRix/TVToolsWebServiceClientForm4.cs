@@ -625,73 +625,73 @@ namespace CalvoRix
 
 		public DateTime convertiDate(string madate)
 		{
-			int num = -1;
-			int num2 = -1;
-			int num3 = -1;
-			int num4 = -1;
-			int num5 = -1;
-			int num6 = -1;
+			int j = -1;
+			int m = -1;
+			int a = -1;
+			int h = -1;
+			int mi = -1;
+			int s = -1;
 			DateTime result;
-			string text = madate;
+			string mystr = madate;
 			// The expected layout is "dd/MM/yyyy HH:mm:ss": day at index 0, month at 3, year at 6
 			// (4 digits), hour at 11, minute at 14 and second at 17. Any field that is not numeric
 			// makes the method return DateTime.Now. A string shorter than 19 characters throws
 			// from Substring.
-			string s = text.Substring(0, 2);
+			string mynb = mystr.Substring(0, 2);
 			try
 			{
-				num = int.Parse(s);
+				j = int.Parse(mynb);
 			}
 			catch
 			{
 			}
-			s = text.Substring(3, 2);
+			mynb = mystr.Substring(3, 2);
 			try
 			{
-				num2 = int.Parse(s);
+				m = int.Parse(mynb);
 			}
 			catch
 			{
 			}
-			s = text.Substring(6, 4);
+			mynb = mystr.Substring(6, 4);
 			try
 			{
-				num3 = int.Parse(s);
+				a = int.Parse(mynb);
 			}
 			catch
 			{
 			}
-			s = text.Substring(11, 2);
+			mynb = mystr.Substring(11, 2);
 			try
 			{
-				num4 = int.Parse(s);
+				h = int.Parse(mynb);
 			}
 			catch
 			{
 			}
-			s = text.Substring(14, 2);
+			mynb = mystr.Substring(14, 2);
 			try
 			{
-				num5 = int.Parse(s);
+				mi = int.Parse(mynb);
 			}
 			catch
 			{
 			}
-			s = text.Substring(17, 2);
+			mynb = mystr.Substring(17, 2);
 			try
 			{
-				num6 = int.Parse(s);
+				s = int.Parse(mynb);
 			}
 			catch
 			{
 			}
-			if (num == -1 || num2 == -1 || num3 == -1 || num4 == -1 || num5 == -1 || num6 == -1)
+			if (j == -1 || m == -1 || a == -1 || h == -1 || mi == -1 || s == -1)
 			{
 				result = DateTime.Now;
 			}
 			else
 			{
-				DateTime dateTime = new DateTime(num3, num2, num, num4, num5, num6);
+				DateTime dateTime = new DateTime(a, m, j, h, mi, s);
 				result = dateTime;
 			}
 			return result;
